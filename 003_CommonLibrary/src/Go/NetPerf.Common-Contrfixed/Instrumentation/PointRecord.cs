@@ -1,0 +1,59 @@
+namespace NetPerf.Common.Instrumentation {
+    using NetPerf.Core.Instrumentation;
+    using System.Diagnostics.Contracts;
+    using System.Diagnostics;
+    
+
+    [DebuggerDisplay("{Signature}")]
+    internal class PointRecord : AChildRecord, IPointRecord {
+        private readonly int? _sourceFileId;
+
+        private readonly int? _startLine;
+
+        private readonly int? _startColumn;
+
+        private readonly int? _endLine;
+
+        private readonly int? _endColumn;
+
+        public int? EndColumn {
+            get {
+                Contract.Ensures(Contract.Result<int?>() == null || Contract.Result<int?>() >= 0);
+
+                return _endColumn;
+            }
+        }
+
+        public int? EndLine {
+            get {
+                Contract.Ensures(Contract.Result<int?>() == null || Contract.Result<int?>() >= 0);
+
+                return _endLine;
+            }
+        }
+
+        public int? SourceFileId {
+            get {
+                Contract.Ensures(Contract.Result<int?>() == null || Contract.Result<int?>() > 0);
+
+                return _sourceFileId;
+            }
+        }
+
+        public int? StartColumn {
+            get {
+                Contract.Ensures(Contract.Result<int?>() == null || Contract.Result<int?>() >= 0);
+
+                return _startColumn;
+            }
+        }
+
+        public int? StartLine {
+            get {
+                Contract.Ensures(Contract.Result<int?>() == null || Contract.Result<int?>() >= 0);
+
+                return _startLine;
+            }
+        }
+    }
+}

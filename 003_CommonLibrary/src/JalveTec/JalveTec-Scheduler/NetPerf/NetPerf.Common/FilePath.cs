@@ -1,0 +1,290 @@
+namespace NetPerf.Common
+{
+    using System;
+    using System.Diagnostics;
+    using System.Diagnostics.Contracts;
+    using System.IO;
+    using System.Xml.Serialization;
+
+    [PureAttribute]
+    [DebuggerDisplay(@"{FullPath}")]
+    [ContractVerification(true)]
+    public sealed class FilePath
+      : ICloneable<FilePath>,
+        ICloneable,
+        IEquatable<FilePath>
+    {
+        string _filename;
+        string _fullPath;
+        DirectoryPath _parentDir;
+
+        public string Extension
+        {
+            get
+            {
+                var result = Path.GetExtension(FileName) ?? String.Empty;
+                return result;
+            }
+        }
+        public string FileName
+        {
+            get
+            {
+                Contract.Ensures(!String.IsNullOrEmpty(Contract.Result<string>()));
+                var result = _filename;
+                return result;
+            }
+            private set
+            {
+                Contract.Requires(!String.IsNullOrEmpty(value));
+                _filename = value;
+            }
+        }
+        public string FileNameWithoutExtension
+        {
+            get
+            {
+                var result = Path.GetFileNameWithoutExtension(FileName) ?? String.Empty;
+                return result;
+            }
+        }
+        [XmlElement]
+        public string FullPath
+        {
+            get
+            {
+                Contract.Ensures(!String.IsNullOrEmpty(Contract.Result<string>()));
+                var result = _fullPath;
+                return result;
+            }
+            private set
+            {
+                Contract.Requires(!String.IsNullOrEmpty(value));
+                _fullPath = value;
+            }
+        }
+        public bool IsAbsolute
+        {
+            get
+            {
+                var result = ParentDirectory.IsAbsolute;
+                return result;
+            }
+        }
+        public bool IsRelative
+        {
+            get
+            {
+                var result = ParentDirectory.IsRelative;
+                return result;
+            }
+        }
+        public DirectoryPath ParentDirectory
+        {
+            get
+            {
+                Contract.Ensures(Contract.Result<DirectoryPath>() != null);
+                var result = _parentDir;
+                return result;
+            }
+            private set
+            {
+                Contract.Requires(value != null);
+                _parentDir = value;
+            }
+        }
+
+        public static implicit operator string(FilePath item)
+        {
+            Contract.Requires(item != null);
+            Contract.Requires(!String.IsNullOrEmpty(item.FullPath));
+            Contract.Ensures(!String.IsNullOrEmpty(Contract.Result<string>()));
+
+            var result = item.FullPath;
+
+            return result;
+        }
+        public static bool operator ==(FilePath left, FilePath right)
+        {
+            var result = (ReferenceEquals(left, null) && ReferenceEquals(right, null)) ||
+                         (!ReferenceEquals(left, null) ? left.Equals(right) : right.Equals(left));
+
+            return result;
+        }
+        public static bool operator !=(FilePath left, FilePath right)
+        {
+            var result = !((ReferenceEquals(left, null) && ReferenceEquals(right, null)) ||
+                           (ReferenceEquals(left, null) ? right.Equals(left) : left.Equals(right)));
+
+            return result;
+        }
+
+        public FilePath ChangeExtension(string newExtension)
+        {
+            Contract.Requires(!String.IsNullOrEmpty(newExtension));
+            Contract.Ensures(Contract.Result<FilePath>() != null);
+            Contract.Ensures(!ReferenceEquals(this, Contract.Result<FilePath>()));
+
+            var result = new FilePath(fileName: Path.ChangeExtension(FileName, newExtension), 
+                                      parentDir: ParentDirectory.Clone());
+            return result;
+        }
+        public FilePath ChangeFileNameWithoutExtension(string newFileName)
+        {
+            Contract.Requires(!String.IsNullOrEmpty(newFileName));
+            Contract.Ensures(Contract.Result<FilePath>() != null);
+            Contract.Ensures(!ReferenceEquals(this, Contract.Result<FilePath>()));
+
+            var extension = Extension;
+            var result = new FilePath(newFileName + extension, 
+                                      ParentDirectory.Clone());
+            return result;
+        }
+        public FilePath ChangeParentDirectory(DirectoryPath newParentDirectory)
+        {
+            Contract.Requires<ArgumentNullException>(newParentDirectory != null);
+            Contract.Ensures(Contract.Result<FilePath>() != null);
+            Contract.Ensures(!ReferenceEquals(this, Contract.Result<FilePath>()));
+
+            var result = new FilePath(fileName: FileName, 
+                                      parentDir: newParentDirectory);
+            return result;
+        }
+        public FilePath Clone()
+        {
+            Contract.Ensures(Contract.Result<FilePath>() != null);
+            Contract.Ensures(!ReferenceEquals(this, Contract.Result<FilePath>()));
+
+            var result = new FilePath(fileName: FileName, 
+                                      parentDir: ParentDirectory.Clone());
+            return result;
+        }
+        object ICloneable.Clone()
+        {
+            Contract.Ensures(Contract.Result<object>() != null);
+            Contract.Ensures(!ReferenceEquals(this, Contract.Result<object>()));
+            Contract.Ensures(Contract.Result<object>() != null);
+
+            var result = Clone();
+            return result;
+        }
+        public override bool Equals(object obj)
+        {
+            var result = obj is FilePath ? Equals((FilePath)obj) : false;
+            return result;
+        }
+        public bool Equals(FilePath other)
+        {
+            var result = (other == null) ? false :
+                         (ReferenceEquals(this, other)) ? true :
+                          (FileName.IgnoreCaseEq(other.FileName)) ? ParentDirectory.Equals(other.ParentDirectory) :
+                             false;
+
+            return result;
+        }
+        FilePath(string fileName, DirectoryPath parentDir)
+        {
+            Contract.Requires(!String.IsNullOrEmpty(fileName));
+            Contract.Requires(parentDir != null);
+            Contract.Requires(!String.IsNullOrEmpty(parentDir.FullPath));
+            Contract.Ensures(!String.IsNullOrEmpty(FileName));
+            Contract.Ensures(ParentDirectory != null);
+            Contract.Ensures(!String.IsNullOrEmpty(FullPath));
+
+            FileName = fileName;
+            ParentDirectory = parentDir;
+            FullPath = Path.Combine(ParentDirectory.FullPath, FileName);
+        }
+        public override int GetHashCode()
+        {
+            var result = FullPath.GetHashCode();
+            return result;
+        }
+        public FilePath MakeRelativeTo(DirectoryPath newRootPath)
+        {
+            Contract.Requires(newRootPath != null);
+            Contract.Ensures(Contract.Result<FilePath>() != null);
+            Contract.Ensures(!ReferenceEquals(this, Contract.Result<FilePath>()));
+
+            var result = new FilePath(fileName: FileName, 
+                                      parentDir: ParentDirectory.MakeRelativeTo(newRootPath));
+            return result;
+        }
+        public static FilePath Parse(string initialFilePath)
+        {
+            Contract.Requires(!initialFilePath.IsNullOrWhitespace());
+            Contract.Ensures(Contract.Result<FilePath>() != null);
+
+            var fileName = Path.GetFileName(initialFilePath);
+            if(String.IsNullOrEmpty(fileName))
+                throw new ArgumentOutOfRangeException("initialFilePath", "The path information '" + initialFilePath + "' is missing a filename.");
+            var parentDirName = Path.GetDirectoryName(initialFilePath);
+            var parentDir = (String.IsNullOrEmpty(parentDirName))
+                                ? DirectoryPath.LocalDirectory
+                                : DirectoryPath.Parse(parentDirName);
+
+            var result = new FilePath(fileName, parentDir);
+
+            return result;
+        }
+        public FilePath ToAbsolutePath()
+        {
+            Contract.Ensures(Contract.Result<FilePath>() != null);
+            Contract.Ensures(!ReferenceEquals(this, Contract.Result<FilePath>()));
+
+            var result = new FilePath(fileName: FileName, 
+                                      parentDir: ParentDirectory.ToAbsolutePath());
+            return result;
+        }
+        public FilePath ToAbsolutePath(DirectoryPath rootDirectory)
+        {
+            Contract.Requires(rootDirectory != null);
+            Contract.Ensures(Contract.Result<FilePath>() != null);
+            Contract.Ensures(!ReferenceEquals(this, Contract.Result<FilePath>()));
+
+            var result = new FilePath(fileName: FileName, 
+                                      parentDir: ParentDirectory.ToAbsolutePath(rootDirectory));
+            return result;
+        }
+        public override string ToString()
+        {
+            Contract.Ensures(!String.IsNullOrEmpty(Contract.Result<string>()));
+            Contract.Ensures(Contract.Result<string>() != null);
+
+            var result = FullPath;
+            return result;
+        }
+        public static ErrorTuple<FilePath> TryParse(string potentialFilePath)
+        {
+            Contract.Ensures(Contract.Result<ErrorTuple<FilePath>>() != null);
+
+            ErrorTuple<FilePath> result;
+            if(potentialFilePath.IsNullOrWhitespace())
+                result = new ErrorTuple<FilePath>("The potential file path was empty.");
+            else
+            {
+                try
+                {
+                    result = ErrorTuple.Create(FilePath.Parse(potentialFilePath));
+                }
+                catch
+                {
+                    result = new ErrorTuple<FilePath>("The path '{0}' is not a legal file path.", potentialFilePath);
+                }
+            }
+
+            return result;
+        }
+
+        [ContractInvariantMethod]
+        void ObjectInvariant()
+        {
+            Contract.Invariant(!String.IsNullOrEmpty(_filename));
+            Contract.Invariant(_parentDir != null);
+            Contract.Invariant(!String.IsNullOrEmpty(_fullPath));
+
+            Contract.Invariant(Extension != null);
+            Contract.Invariant(FileNameWithoutExtension != null);
+        }
+    }
+}

@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Generic;
+using NetPerf.Common;
+using System.Linq;
+
+namespace System.Collections.Generic
+{
+    public static class DictionaryExtensions
+    {
+        public static void AddUniqueChildRecords<TKey, T>(this IDictionary<TKey, T> source, IEnumerable<T> itemsToAdd, Predicate<T> shouldBeAdded, Func<T, T, bool> equalityComparer, Func<T, TKey> keySelector)
+            where T : class
+        {
+            //-------------------------------------
+            // Skip exceptional cases
+
+            // There's nothing to do here
+            if (itemsToAdd.IsEmpty())
+                return;
+
+            //-------------------------------------
+            // Get the items to be added, bail out if the list has any invalid content
+
+            var localItemsToAdd = itemsToAdd
+                .Where(m => m != null)
+                .ToArray();
+
+            bool hasitemsThatShouldNotBeAdded = localItemsToAdd.Any(f => !shouldBeAdded(f));
+            if (hasitemsThatShouldNotBeAdded)
+                throw new InvalidOperationException();
+
+            //-------------------------------------
+            // Bail out if the list has other content already or contains duplicates
+
+            bool existingDataAlreadyContainsTheFirstOfItemsToAdd = source.Values.ContainsAny(localItemsToAdd, equalityComparer) || localItemsToAdd.ContainsDuplicates(equalityComparer);
+            if (existingDataAlreadyContainsTheFirstOfItemsToAdd)
+                throw new InvalidOperationException();
+
+            //-------------------------------------
+            // Add the whole list
+
+            foreach (var item in localItemsToAdd)
+            {
+                source.AtomicAdd(keySelector(item), () => item, sf => sf);
+            }
+        }
+
+        public static TReturn AtomicAdd<TKey, TValue, TReturn>(this IDictionary<TKey, TValue> storage, TKey key, Func<TValue> getNewValue, Func<TValue, TReturn> getReturnVal)
+        {
+            TValue container;
+            // Fast path, value for key already exists
+            if (storage.TryGetValue(key, out container))
+                return getReturnVal(container);
+
+            // Potential addition, take a lock for it.
+            lock (((System.Collections.ICollection)storage).SyncRoot)
+            {
+                // Repeat check in a lock, cannot use TAP here
+                if (storage.TryGetValue(key, out container))
+                    return getReturnVal(container);
+
+                // Actually a code path worth taking a lock for
+                container = getNewValue();
+                storage.Add(key, container);
+
+                return getReturnVal(container);
+            }
+        }
+    }
+}

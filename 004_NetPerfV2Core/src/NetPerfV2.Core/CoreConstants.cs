@@ -1,0 +1,7 @@
+namespace NetPerf.Core
+{
+    public static class CoreConstants
+    {
+        public const string  PIPE_NAME = "NetPerfPipeV1";
+    }
+}

@@ -1,0 +1,178 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Text;
+using NetPerf.Core.Interfaces;
+
+namespace NetPerf.Core
+{
+    [DebuggerDisplay("Data:{Data.Count()}")]
+    public class TimingVisitorBase
+    {
+        protected IEnumerable<TimingMethod> Data { get; private set; }
+
+        protected int Level { get { return LevelMethod.Count; } }
+
+        protected TimingMethod LastMethod { get; set; }
+
+        protected Stack<TimingMethodNode> LevelMethod { get; private set; }
+        protected IInstrumentationDataMapAndInstances Map { get; private set; }
+        protected IMessageProcessor Processor { get; private set; }
+
+        protected List<TimingMethodNode> RootMethods { get; private set; }
+
+        public TimingVisitorBase(CoreMessageProcessor processor, IInstrumentationDataMapAndInstances map)
+        {
+            if (processor == null)
+            {
+                throw new ArgumentNullException("processor");
+            }
+            if (map == null)
+            {
+                throw new ArgumentNullException("map");
+            }
+            Data = processor.MethodEvents;
+            Processor = processor;
+            Map = map;
+            LevelMethod = new Stack<TimingMethodNode>();
+            RootMethods = new List<TimingMethodNode>();
+            Visit();
+        }
+
+        protected void EnterMethod(TimingMethod method)
+        {
+            TimingMethodNode tmp = new TimingMethodNode(method);
+            if (LevelMethod.Count > 0)
+            {
+                TimingMethodNode t = LevelMethod.Peek();
+                t.AddMethod(tmp);
+            }
+            else
+            {
+                
+                RootMethods.Add(tmp);
+            }
+            LevelMethod.Push(tmp);
+            LastMethod = method;
+        }
+
+        protected void ExitMethod(TimingMethod method)
+        {
+            TimingMethodNode t = LevelMethod.Peek();
+            if (t.ModuleId == method.ModuleId && t.MethodId == method.MethodId)
+            {
+                TimingMethodNode n = LevelMethod.Pop();
+                n.Exit(method);
+            }
+            else
+            {
+                Console.Write("");
+            }
+            LastMethod = method;
+        }
+
+
+        public TimingDataInformation GetTimingData()
+        {
+            TimingDataInformation retVal = new TimingDataInformation();
+            long start = Data.Any()? Data.Min(item => item.TimeStamp):DateTime.Now.Ticks;
+            long stop = Data.Any() ? Data.Max(item => item.TimeStamp):DateTime.Now.Ticks;
+            if (stop == 0)
+            {
+                foreach (var item in Data)
+                {
+                    if(item.TimeStamp>stop){stop=item.TimeStamp;}
+                }
+            }
+
+            retVal.TotalExecutionTimeTaken = stop-start ;
+            List<TimingData> retValList = retVal.TimingElements;
+            foreach (var item in RootMethods)
+            {
+                
+                GetTimingForMethod(retValList, item);
+            }
+            retVal.TotalMethodTime = RootMethods.Sum(item => item.MethodTime);
+            retVal.TotalChildTime = RootMethods.Sum(item => item.ChildTime);
+            retVal.TotalSumMethodTime = retVal.TimingElements.Sum(item => item.MethodTime);
+            retVal.TotalSumChildTime = retVal.TimingElements.Sum(item => item.ChildTime);
+
+            return retVal;
+        }
+
+
+
+        private void GetTimingForMethod(List<TimingData> retVal,TimingMethodNode method)
+        {
+            
+            TimingData data = retVal.FirstOrDefault(
+            item => item.ProcessId == method.ProcessId && item.MethodId == method.MethodId && item.ModuleId == method.ModuleId);
+            if (method.ExitMethod == null)
+            {
+                InstrumentationMethodDataMapping dt=Map.InstrumentDataForMethod(method.ModuleId,method.MethodId);
+                if(dt!=null)
+                {
+                    StringBuilder sb=new StringBuilder();
+                    sb.Append("Method Does not have an exit:");
+                    sb.Append(" Module Name:").Append(dt.Module.name);
+                    sb.Append(" Type Signature:").Append(dt.Type.signature);
+                    sb.Append(" Method Signature:").Append(dt.Method.signature);
+                    string[] it = dt.Method.signature.Split(new string[] { "::" }, StringSplitOptions.RemoveEmptyEntries);
+                    if (it.Length == 2) { sb.Append(" Method Name").Append(it[1]); }
+                }
+            }
+
+            if (data == null)
+            {
+                data = new TimingData()
+                {
+                    MethodId = method.MethodId,
+                    ModuleId = method.ModuleId,
+                    ProcessId = method.ProcessId
+                };
+                retVal.Add(data);
+            }
+
+
+            data.ChildTime += method.ChildTime;
+            data.MethodTime += method.MethodTime;
+            foreach (var item in method.Children)
+            {
+                GetTimingForMethod(retVal, item);
+            }
+
+        }
+
+        private void Visit()
+        {
+            Stopwatch sw = new Stopwatch();
+            sw.Start();
+            var processes = Data.GroupBy(item => item.ProcessId);
+            IEnumerable<IGrouping<int, TimingMethod>> threads;
+            foreach (var item in processes)
+            {
+                threads = item.GroupBy(a => a.ThreadId);
+                foreach (var a in threads)
+                {
+                    var  methods=a.OrderBy(b=>b.TimeStamp);
+                    foreach (var c in methods)
+                    {
+                        if(c.Enter)
+                        {
+                            this.EnterMethod(c);
+                        }
+                        else
+                        {
+                            this.ExitMethod(c);
+                        }
+                    }
+                }
+            }
+            
+            sw.Stop();
+
+        }
+
+    }
+}
