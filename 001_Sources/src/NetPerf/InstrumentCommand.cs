@@ -74,7 +74,7 @@ namespace NetPerf
 		/// </summary>
 		public DirectoryPath GetBackupDirForAssembly(FilePath assembly)
 		{
-			Contract.Requires<ArgumentNullException>(assembly != null, "assembly");
+			Contract.Requires(assembly != null, "assembly");
 			Contract.Ensures(Contract.Result<DirectoryPath>() != null);
 			Contract.Ensures(Contract.Result<DirectoryPath>().IsAbsolute);
 
@@ -89,8 +89,8 @@ namespace NetPerf
 		/// <remarks>Non-absolute paths are not changed.</remarks>
 		public void SetBaseDirectory(DirectoryPath basePath)
 		{
-			Contract.Requires<ArgumentNullException>(basePath != null, "basePath");
-			Contract.Requires<ArgumentException>(basePath.IsAbsolute);
+			Contract.Requires(basePath != null, "basePath");
+			Contract.Requires(basePath.IsAbsolute);
 
 			if (basePath == BaseDirectory)
 				return;

@@ -228,7 +228,7 @@ namespace NetPerf.Common
         {
             Contract.Requires(newRootPath != null);
             Contract.Requires(!String.IsNullOrEmpty(newRootPath.FullPath));
-            Contract.Requires<ArgumentException>(newRootPath.IsAbsolute, "Cannot rebase using a relative path.");
+            Contract.Requires(newRootPath.IsAbsolute, "Cannot rebase using a relative path.");
             DirectoryPath cnNewRoot = newRootPath;
             DirectoryPath rebased;
 
@@ -292,8 +292,8 @@ namespace NetPerf.Common
         public DirectoryPath ToAbsolutePath(DirectoryPath rootDirectory)
         {
             Contract.Requires(rootDirectory != null, "rootDirectory");
-            Contract.Requires<ArgumentException>(rootDirectory.IsAbsolute, "Must be an absolute directory path");
-            Contract.Requires<InvalidOperationException>(IsRelative,  "Cannot make a DirectoryPath absolute when it is already absolute.");
+            Contract.Requires(rootDirectory.IsAbsolute, "Must be an absolute directory path");
+            Contract.Requires(IsRelative,  "Cannot make a DirectoryPath absolute when it is already absolute.");
             string justCurrentDir = RemoveLocalDirectoryPaths(rootDirectory.FullPath);
             string justThisDir = RemoveLocalDirectoryPaths(FullPath);
 

@@ -32,8 +32,8 @@ namespace NetPerf
 
         public static bool IsAssemblyInstrumented(FilePath assembly, FilePath assemblySymbols)
         {
-            Contract.Requires<ArgumentNullException>(assembly != null);
-            Contract.Requires<ArgumentException>(assemblySymbols == null || assemblySymbols.IsAbsolute);
+            Contract.Requires(assembly != null);
+            Contract.Requires(assemblySymbols == null || assemblySymbols.IsAbsolute);
 
             try
             {
@@ -65,12 +65,12 @@ namespace NetPerf
 
         public static void InstrumentAssembly(FilePath assembly, FilePath assemblySymbols, FilePath keyFile, IInstrumentFactory factory)
         {
-            Contract.Requires<ArgumentNullException>(assembly != null);
-            Contract.Requires<ArgumentNullException>(factory != null);
-            Contract.Requires<ArgumentNullException>(factory.MessageController != null);
-            Contract.Requires<ArgumentException>(assembly.IsAbsolute);
-            Contract.Requires<ArgumentException>(assemblySymbols == null || assemblySymbols.IsAbsolute);
-            Contract.Requires<ArgumentException>(keyFile == null || keyFile.IsAbsolute);
+            Contract.Requires(assembly != null);
+            Contract.Requires(factory != null);
+            Contract.Requires(factory.MessageController != null);
+            Contract.Requires(assembly.IsAbsolute);
+            Contract.Requires(assemblySymbols == null || assemblySymbols.IsAbsolute);
+            Contract.Requires(keyFile == null || keyFile.IsAbsolute);
 
             if(IsAssemblyInstrumented(assembly, assemblySymbols))
                 return;
@@ -182,7 +182,7 @@ namespace NetPerf
 
             public MessagingImports(ModuleDefinition module, int moduleId)
             {
-                Contract.Requires<ArgumentNullException>(module != null, "moduleToAddReferencesTo");
+                Contract.Requires(module != null, "moduleToAddReferencesTo");
                 Contract.Ensures(MessagingRef != null);
                 Contract.Ensures(EnterGenericMethodRef != null);
                 Contract.Ensures(ExitGenericMethodRef != null);

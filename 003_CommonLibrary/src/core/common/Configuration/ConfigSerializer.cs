@@ -31,9 +31,9 @@ namespace NetPerf.Common.Configuration
         /// <exception cref="NotSupportedException">Thrown if T is an interface or abstract type.</exception>
         public static T Deserialize<T>(FilePath fromFile)
         {
-            Contract.Requires<ArgumentNullException>(fromFile != null, "fromFile");
-            Contract.Requires<ArgumentException>(!String.IsNullOrEmpty(fromFile.FullPath));
-            Contract.Requires<ArgumentException>(fromFile.IsAbsolute);
+            Contract.Requires(fromFile != null, "fromFile");
+            Contract.Requires(!String.IsNullOrEmpty(fromFile.FullPath));
+            Contract.Requires(fromFile.IsAbsolute);
             Contract.Ensures(Contract.Result<T>() != null);
 
             using (var stream = File.OpenRead(fromFile.FullPath))
@@ -56,9 +56,9 @@ namespace NetPerf.Common.Configuration
         /// <exception cref="NotSupportedException">Thrown if T is an interface or abstract type.</exception>
         public static T Deserialize<T>(Stream dataStream)
         {
-            Contract.Requires<ArgumentNullException>(dataStream != null, "dataStream");
-            Contract.Requires<ArgumentException>(dataStream.CanSeek);
-            Contract.Requires<ArgumentException>(dataStream.Position == 0);
+            Contract.Requires(dataStream != null, "dataStream");
+            Contract.Requires(dataStream.CanSeek);
+            Contract.Requires(dataStream.Position == 0);
             Contract.Ensures(Contract.Result<T>() != null);
 
             using (var reader = XmlReader.Create(dataStream, GetReaderSettings()))
@@ -214,11 +214,11 @@ namespace NetPerf.Common.Configuration
         /// <exception cref="NotSupportedException">Thrown if the specified type is an interface, abstract or an array.</exception>
         private static object DeserializeItem(XmlReader reader, Type itemType, string itemName = null)
         {
-            Contract.Requires<ArgumentNullException>(reader != null, "reader");
+            Contract.Requires(reader != null, "reader");
             Contract.Requires(!reader.EOF);
-            Contract.Requires<NotSupportedException>(!itemType.IsInterface, "Deserialization of interfaces is not supoprted");
-            Contract.Requires<NotSupportedException>(!itemType.IsAbstract, "Deserialization of abstract classes is not supported");
-            Contract.Requires<NotSupportedException>(!itemType.IsArray, "Deserialization of arrays is not supported.");
+            Contract.Requires(!itemType.IsInterface, "Deserialization of interfaces is not supoprted");
+            Contract.Requires(!itemType.IsAbstract, "Deserialization of abstract classes is not supported");
+            Contract.Requires(!itemType.IsArray, "Deserialization of arrays is not supported.");
             Contract.Ensures(Contract.Result<object>() != null);
 
             itemName = GetItemRootName(itemType, itemName);
@@ -239,15 +239,15 @@ namespace NetPerf.Common.Configuration
         private static object DeserializeGenericList(XmlReader reader, Type itemType, string listName,
                                                      string listItemName)
         {
-            Contract.Requires<ArgumentNullException>(reader != null, "reader");
+            Contract.Requires(reader != null, "reader");
             Contract.Requires(!reader.EOF);
-            Contract.Requires<ArgumentNullException>(itemType != null, "itemType");
-            Contract.Requires<ArgumentException>(!String.IsNullOrEmpty(listName));
-            Contract.Requires<ArgumentException>(!String.IsNullOrEmpty(listItemName));
+            Contract.Requires(itemType != null, "itemType");
+            Contract.Requires(!String.IsNullOrEmpty(listName));
+            Contract.Requires(!String.IsNullOrEmpty(listItemName));
 
-            Contract.Requires<ArgumentException>(itemType.GetGenericArguments()[0] != typeof(object),
+            Contract.Requires(itemType.GetGenericArguments()[0] != typeof(object),
                 "Cannot deserialize IList<object>");
-            Contract.Requires<ArgumentException>(!IsGenericList(itemType.GetGenericArguments()[0]),
+            Contract.Requires(!IsGenericList(itemType.GetGenericArguments()[0]),
                 "Cannot deserialize lists of lists.");
 
             Type elementType = itemType.GetGenericArguments()[0];
@@ -299,10 +299,10 @@ namespace NetPerf.Common.Configuration
         private static object DeserializeBuiltInType(XmlReader reader, Type itemType, string itemName,
             bool isAttribute = false)
         {
-            Contract.Requires<ArgumentNullException>(reader != null, "reader");
+            Contract.Requires(reader != null, "reader");
             Contract.Requires(!reader.EOF);
-            Contract.Requires<ArgumentNullException>(itemType != null, "itemType");
-            Contract.Requires<ArgumentException>(!String.IsNullOrEmpty(itemName));
+            Contract.Requires(itemType != null, "itemType");
+            Contract.Requires(!String.IsNullOrEmpty(itemName));
 
             var elemText = isAttribute ? reader.Value : reader.ReadElementString(itemName);
 
@@ -351,16 +351,16 @@ namespace NetPerf.Common.Configuration
         /// <exception cref="ArgumentException">Thrown if the specified itemName is null or empty.</exception>
         private static object DeserializeCustomClass(XmlReader reader, Type itemType, string itemName)
         {
-            Contract.Requires<ArgumentNullException>(reader != null, "reader");
+            Contract.Requires(reader != null, "reader");
             Contract.Requires(!reader.EOF);
-            Contract.Requires<ArgumentNullException>(itemType != null, "itemType");
-            Contract.Requires<ArgumentException>(!itemType.IsArray, "!itemType.IsArray");
-            Contract.Requires<ArgumentException>(!itemType.IsInterface, "!itemType.IsInterface");
-            Contract.Requires<ArgumentException>(!itemType.IsAbstract, "!itemType.IsAbstract");
-            Contract.Requires<ArgumentException>(itemType != typeof(object), "itemType != typeof(object)");
-            Contract.Requires<ArgumentException>(itemType.IsGenericType || (!itemType.IsGenericType && !itemType.Implements<IList>()),
+            Contract.Requires(itemType != null, "itemType");
+            Contract.Requires(!itemType.IsArray, "!itemType.IsArray");
+            Contract.Requires(!itemType.IsInterface, "!itemType.IsInterface");
+            Contract.Requires(!itemType.IsAbstract, "!itemType.IsAbstract");
+            Contract.Requires(itemType != typeof(object), "itemType != typeof(object)");
+            Contract.Requires(itemType.IsGenericType || (!itemType.IsGenericType && !itemType.Implements<IList>()),
                 "Cannot deserialize non-generic lists");
-            Contract.Requires<ArgumentException>(!String.IsNullOrEmpty(itemName));
+            Contract.Requires(!String.IsNullOrEmpty(itemName));
 
             var elementName = reader.LocalName;
             Contract.Assert(elementName == itemName);
@@ -449,8 +449,8 @@ namespace NetPerf.Common.Configuration
 
         private static object ConstructItemFromBag(PropertyBag bag, Type itemToConstruct)
         {
-            Contract.Requires<ArgumentNullException>(bag != null, "bag");
-            Contract.Requires<ArgumentNullException>(itemToConstruct != null, "itemToConstruct");
+            Contract.Requires(bag != null, "bag");
+            Contract.Requires(itemToConstruct != null, "itemToConstruct");
             Contract.Ensures(Contract.Result<object>() != null);
 
             var attribs = itemToConstruct.GetCustomAttributes(typeof(ConstructWithFactoryAttribute), false);

@@ -10,8 +10,8 @@ namespace NetPerf.Common
         // Absolutizes all relative paths in this list - relative to the given base directory
         public void ToAbsolute(DirectoryPath basePath)
         {
-            Requires<ArgumentNullException>(basePath != null, "basePath");
-            Requires<ArgumentException>(basePath.IsAbsolute, "Must be an absolute directory path");
+            Requires(basePath != null, "basePath");
+            Requires(basePath.IsAbsolute, "Must be an absolute directory path");
             Ensures(this.Count == Contract.OldValue(this.Count));
             Ensures(Contract.ForAll(this, fp => (fp == null || fp.IsAbsolute)));
 
@@ -22,8 +22,8 @@ namespace NetPerf.Common
         // given base directory
         public void ForceAbsolute(DirectoryPath forcedBasepath)
         {
-            Requires<ArgumentNullException>(forcedBasepath != null, "basePath");
-            Requires<ArgumentException>(forcedBasepath.IsAbsolute, "Must be an absolute directory path");
+            Requires(forcedBasepath != null, "basePath");
+            Requires(forcedBasepath.IsAbsolute, "Must be an absolute directory path");
             Ensures(this.Count == Contract.OldValue(this.Count));
             Ensures(Contract.ForAll(this, fp => (fp == null || fp.IsAbsolute)));
             Ensures(Contract.ForAll(this, fi => fi == null || fi.FullPath.StartsWith(forcedBasepath.FullPath)));
@@ -33,8 +33,8 @@ namespace NetPerf.Common
 
         private void MakeAllPathsAbsolute(DirectoryPath basePath, bool rebaseIfAbsoluteAlready = false)
         {
-            Requires<ArgumentNullException>(basePath != null, "basePath");
-            Requires<ArgumentException>(basePath.IsAbsolute, "Must be an absolute directory path");
+            Requires(basePath != null, "basePath");
+            Requires(basePath.IsAbsolute, "Must be an absolute directory path");
             Ensures(this.Count == Contract.OldValue(this.Count));
             Ensures(Contract.ForAll(this, fp => (fp == null || fp.IsAbsolute)));
             Ensures(Contract.ForAll(this, fi => fi == null || (rebaseIfAbsoluteAlready && fi.FullPath.StartsWith(basePath.FullPath)) || (!rebaseIfAbsoluteAlready && (DirectoryPath.AreOnSameDrive(basePath, fi) || fi.FullPath.StartsWith(basePath.FullPath)))));
@@ -54,8 +54,8 @@ namespace NetPerf.Common
 
         public void MakeRelativeTo(DirectoryPath basePath)
         {
-            Requires<ArgumentNullException>(basePath != null, "basePath");
-            Requires<ArgumentException>(basePath.IsAbsolute, "Must be an absolute directory path");
+            Requires(basePath != null, "basePath");
+            Requires(basePath.IsAbsolute, "Must be an absolute directory path");
             Ensures(this.Count == Contract.OldValue(this.Count));
             Ensures(Contract.ForAll(this, fp => (fp == null || fp.IsRelative)));
 

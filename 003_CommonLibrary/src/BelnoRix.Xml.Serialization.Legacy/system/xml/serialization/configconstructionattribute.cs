@@ -18,7 +18,7 @@ namespace System.Xml.Serialization
         /// <param name="methodArguments">A string with arguments to be passed to the factory method.</param>
         public ConstructWithFactoryAttribute(string factoryMethodMame, string methodArguments = null)
         {
-            Contract.Requires<ArgumentException>(!string.IsNullOrEmpty(factoryMethodMame));
+            Contract.Requires(!string.IsNullOrEmpty(factoryMethodMame));
 
             this.MethodName = factoryMethodMame;
             this.MethodArguments = methodArguments;

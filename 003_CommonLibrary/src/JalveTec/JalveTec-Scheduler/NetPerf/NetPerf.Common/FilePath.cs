@@ -142,7 +142,7 @@ namespace NetPerf.Common
         }
         public FilePath ChangeParentDirectory(DirectoryPath newParentDirectory)
         {
-            Contract.Requires<ArgumentNullException>(newParentDirectory != null);
+            Contract.Requires(newParentDirectory != null);
             Contract.Ensures(Contract.Result<FilePath>() != null);
             Contract.Ensures(!ReferenceEquals(this, Contract.Result<FilePath>()));
 

@@ -644,8 +644,8 @@ namespace NetPerf
         /// </returns>
         private static bool IsValidStrongNameKeyFile(FilePath file)
         {
-            Contract.Requires<ArgumentNullException>(file != null, "file");
-            Contract.Requires<ArgumentException>(file.IsAbsolute);
+            Contract.Requires(file != null, "file");
+            Contract.Requires(file.IsAbsolute);
             try
             {
                 using(FileStream keyFileStream = File.Open(
@@ -672,8 +672,8 @@ namespace NetPerf
         /// </returns>
         private static bool IsFileStrongNameSigned(FilePath file)
         {
-            Contract.Requires<ArgumentNullException>(file != null, "file");
-            Contract.Requires<ArgumentException>(file.IsAbsolute);
+            Contract.Requires(file != null, "file");
+            Contract.Requires(file.IsAbsolute);
             // NOTE: This uses Cecil because StrongNameIdentityPermission's
             // Matches API cannot handle matching if there is no third parameter
             // specified, only name and public key via the SecurityElement parameter.
