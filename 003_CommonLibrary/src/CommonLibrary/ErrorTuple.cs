@@ -1,5 +1,3 @@
-using NetPerf.Common.Pathing;
-using NetPerf.Common.Xml;
 using System;
 using System.Diagnostics;
 using System.Diagnostics.Contracts;

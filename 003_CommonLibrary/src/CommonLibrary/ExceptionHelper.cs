@@ -1,4 +1,3 @@
-using NetPerf.Common.Pathing;
 using System;
 using System.Diagnostics;
 using System.Diagnostics.Contracts;
@@ -18,8 +17,8 @@ namespace NetPerf.Common {
     /// <param name="parentName">The name of parent element.</param>
     /// <param name="elementName">The name of element that we don't have logic for.</param>
     public static XmlException NewUnrecognizedXmlElement(string parentName, string elementName) {
-      Contract.Requires<ArgumentException>(!String.IsNullOrEmpty(parentName));
-      Contract.Requires<ArgumentException>(!String.IsNullOrEmpty(elementName));
+      Contract.Requires(!String.IsNullOrEmpty(parentName));
+      Contract.Requires(!String.IsNullOrEmpty(elementName));
 
       var result = new XmlException(
         String.Format("Unrecognized child element '{0}' within element '{1}", elementName, parentName)
@@ -42,32 +41,32 @@ namespace NetPerf.Common {
     };
 
     public static ErrorTuple WrapFileOperation(Action executeLogic) {
-      Contract.Requires<ArgumentNullException>(executeLogic != null, "executeLogic");
+      Contract.Requires(executeLogic != null, "executeLogic");
       var result = Wrap(executeLogic, caughtExceptions: FileOperationExceptions);
       Contract.Ensures(result != null);
       return result;
     }
     public static ErrorTuple<TResult> WrapFileOperation<TResult>(Func<TResult> executeLogic) {
-      Contract.Requires<ArgumentNullException>(executeLogic != null, "executeLogic");
+      Contract.Requires(executeLogic != null, "executeLogic");
       var result = Wrap(executeLogic, caughtExceptions: FileOperationExceptions);
       Contract.Ensures(result != null);
       return result;
     }
 
     public static ErrorTuple Wrap(Action executeLogic, params Type[] caughtExceptions) {
-      Contract.Requires<ArgumentNullException>(executeLogic != null, "executeLogic");
+      Contract.Requires(executeLogic != null, "executeLogic");
       var result = Wrap(executeLogic, null, caughtExceptions);
       Contract.Ensures(result != null);
       return result;
     }
     public static ErrorTuple Wrap(Action executeLogic, Action finallyLogic = null, params Type[] caughtExceptions) {
-      Contract.Requires<ArgumentNullException>(executeLogic != null, "executeLogic");
+      Contract.Requires(executeLogic != null, "executeLogic");
 
       try {
         executeLogic();
         return new ErrorTuple();
       }catch(Exception err) {
-        bool wasExpectedException = caughtExceptions.IsEmpty() || caughtExceptions.Contains(err.GetType());
+        bool wasExpectedException = caughtExceptions.IsEmpty() || caughtExceptions.Any(type => type.IsInstanceOfType(err));
         if(wasExpectedException) {
           string errMessage = err.ToString();
           Trace.WriteLine(errMessage);
@@ -83,19 +82,19 @@ namespace NetPerf.Common {
     }
 
     public static ErrorTuple<TResult> Wrap<TResult>(Func<TResult> executeLogic, params Type[] caughtExceptions) {
-      Contract.Requires<ArgumentNullException>(executeLogic != null, "executeLogic");
+      Contract.Requires(executeLogic != null, "executeLogic");
       var result = Wrap(executeLogic, null, caughtExceptions);
       Contract.Ensures(result != null);
       return result;
     }
     public static ErrorTuple<TResult> Wrap<TResult>(Func<TResult> executeLogic, Action finallyLogic = null, params Type[] caughtExceptions) {
-      Contract.Requires<ArgumentNullException>(executeLogic != null, "executeLogic");
+      Contract.Requires(executeLogic != null, "executeLogic");
 
       try {
         TResult value = executeLogic();
         return ErrorTuple.Create<TResult>(value);
       }catch(Exception err) {
-        bool wasExpectedException = caughtExceptions.IsEmpty() || caughtExceptions.Contains(err.GetType());
+        bool wasExpectedException = caughtExceptions.IsEmpty() || caughtExceptions.Any(type => type.IsInstanceOfType(err));
         if(wasExpectedException) {
           string errMessage = err.ToString();
           Trace.WriteLine(errMessage);

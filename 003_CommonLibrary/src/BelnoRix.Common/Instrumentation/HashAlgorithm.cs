@@ -5,7 +5,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 
-namespace BelnoRix.Common.Instrumentation
+namespace NetPerf.Common.Instrumentation
 {
     /// <summary>
     /// Simple wrapper to return strings instead of byte[] for hashes.
@@ -64,7 +64,7 @@ namespace BelnoRix.Common.Instrumentation
         /// </summary>
         /// <param name="bytes">The bytes.</param>
         /// <returns>The string representation.</returns>
-        protected static string ToHexString(byte[] bytes)
+        protected internal static string ToHexString(byte[] bytes)
         {
             string hash;
             if (bytes == null || bytes.Length == 0)

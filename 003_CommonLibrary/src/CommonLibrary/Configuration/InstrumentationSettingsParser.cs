@@ -1,10 +1,8 @@
-using NetPerf.Common.Validation.Configuration;
-using NetPerf.Common.Xml;
 using System;
 using System.Diagnostics.Contracts;
 using System.IO;
 using System.Xml;
-using FilePath = NetPerf.Common.Pathing.FilePath;
+using FilePath = NetPerf.Common.FilePath;
 
 namespace NetPerf.Common.Configuration {
   using Error = ErrorTuple;

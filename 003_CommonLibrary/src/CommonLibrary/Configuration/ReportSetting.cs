@@ -1,4 +1,3 @@
-using NetPerf.Common.Pathing;
 
 namespace NetPerf.Common.Configuration {
   public class ReportSetting : IReportSetting {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics.Contracts;
 using System.IO;
 using System.Xml;
@@ -115,11 +116,11 @@ namespace NetPerf.Common.Configuration
 
             var ret = reader.ReadElement("mainWindowPosition", bag => new ScreenPosition
                 {
-                    ScreenTop = bag["top"].ParseDoubleStorageString(),
-                    ScreenLeft = bag["left"].ParseDoubleStorageString(),
-                    ScreenWidth = bag["width"].ParseDoubleStorageString(),
-                    ScreenHeight = bag["height"].ParseDoubleStorageString(),
-                    ScreenState = bag["state"].ParseStorageString()
+                    ScreenTop = ((string)bag["top"]).ParseDoubleStorageString(),
+                    ScreenLeft = ((string)bag["left"]).ParseDoubleStorageString(),
+                    ScreenWidth = ((string)bag["width"]).ParseDoubleStorageString(),
+                    ScreenHeight = ((string)bag["height"]).ParseDoubleStorageString(),
+                    ScreenState = ((string)bag["state"]).ParseStorageString()
                 });
             return ret;
         }

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Xml.Serialization;
 
-namespace BelnoRix.Common.Configuration
+namespace NetPerf.Common.Configuration
 {
     using StringExtensions = global::System.StringExtensions;
 
@@ -45,7 +45,7 @@ namespace BelnoRix.Common.Configuration
         /// <param name="info">The description information.</param>
         public ExPropertyInfo(PropertyInfo info)
         {
-            Contract.Requires<ArgumentNullException>(info != null);
+            Contract.Requires(info != null);
 
             Contract.ForAll((IEnumerable<object>)info.GetCustomAttributes(false),
                             attr => !(attr is XmlIgnoreAttribute));

@@ -4,7 +4,7 @@ using System;
 using System.Diagnostics.Contracts;
 using System.Linq.Expressions;
 
-namespace BelnoRix.Common.Configuration
+namespace NetPerf.Common.Configuration
 {
     /// <summary>
     /// Options on reporting when errors occur.

@@ -1,5 +1,5 @@
 namespace NetPerf.Common.Instrumentation {
-    using NetPerf.Core.Instrumentation;
+    using NetPerf.Common.Instrumentation;
     using System;
     using System.Collections.Generic;
     using System.Linq;

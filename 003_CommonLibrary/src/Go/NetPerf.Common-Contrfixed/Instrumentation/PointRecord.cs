@@ -1,5 +1,5 @@
 namespace NetPerf.Common.Instrumentation {
-    using NetPerf.Core.Instrumentation;
+    using NetPerf.Common.Instrumentation;
     using System.Diagnostics.Contracts;
     using System.Diagnostics;
     
@@ -15,6 +15,17 @@ namespace NetPerf.Common.Instrumentation {
         private readonly int? _endLine;
 
         private readonly int? _endColumn;
+
+        public PointRecord(int id, int methodId, int? sourceFileId, int? startLine, int? startColumn, int? endLine, int? endColumn)
+            : base(id, methodId, "point " + id) {
+            Contract.Requires(id > 0);
+            Contract.Requires(methodId > 0);
+            this._sourceFileId = sourceFileId;
+            this._startLine = startLine;
+            this._startColumn = startColumn;
+            this._endLine = endLine;
+            this._endColumn = endColumn;
+        }
 
         public int? EndColumn {
             get {

@@ -1,5 +1,5 @@
 namespace NetPerf.Common.Instrumentation {
-    using NetPerf.Core.Instrumentation;
+    using NetPerf.Common.Instrumentation;
     using System.Diagnostics.Contracts;
     using System.Diagnostics;
     
@@ -9,6 +9,15 @@ namespace NetPerf.Common.Instrumentation {
         private readonly int? _getId;
 
         private readonly int? _setId;
+
+        public PropertyRecord(int id, int typeId, string signature, int? getMethodId, int? setMethodId, int[] otherMethodIds = null, string[] customAttributes = null)
+            : base(id, typeId, signature, customAttributes, otherMethodIds) {
+            Contract.Requires(id > 0);
+            Contract.Requires(typeId > 0);
+            Contract.Requires(!string.IsNullOrEmpty(signature));
+            this._getId = getMethodId;
+            this._setId = setMethodId;
+        }
 
         public int? GetMethodId {
             get {

@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics.Contracts;
-using NetPerf.Common.Injected;
 
 namespace NetPerf.Common.Instrumentation
 {

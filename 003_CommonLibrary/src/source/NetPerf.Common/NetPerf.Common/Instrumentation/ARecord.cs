@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.Contracts;
+using System.Linq;
 using NetPerf.Common;
 using static System.Diagnostics.Contracts.Contract;
 
