@@ -31,7 +31,7 @@ namespace NetPerf.Client
 
         public SqLiteIMessageProcessor()
         {
-            _filePath = Environment.CurrentDirectory + "\\" + Guid.NewGuid() + ".db3";
+            _filePath = System.IO.Path.Combine(Environment.CurrentDirectory, Guid.NewGuid() + ".db3");
         }
 
         public void RegisterMetadata(string assemblyName, string ilMetadata)
@@ -304,7 +304,7 @@ namespace NetPerf.Client
                         }
 
                         db.Insert(module, typeof (InstrumentationModuleData));
-                        foreach (var sourceFile in module.sourceFiles)
+                        foreach (var sourceFile in module.sourceFiles ?? new InstrumentationSourceFileData[0])
                         {
                             db.Insert(sourceFile, typeof (InstrumentationSourceFileData));
                         }
