@@ -42,8 +42,8 @@ namespace NetPerf.Tests
             using (var receiver = new NamedPipesIMessageProcessorReceiverV1(processor, CoreConstants.PIPE_NAME, 1024, 4096))
             {
                 receiver.Start();
-                first = TestFiles.RunMono("PipeSender.exe").Id;
-                second = TestFiles.RunMono("PipeSender.exe").Id;
+                first = RunSender();
+                second = RunSender();
                 receiver.Stop();
             }
 
@@ -64,6 +64,15 @@ namespace NetPerf.Tests
                 Assert.Equal(new[] { 7, 5, threadId }, new[] { point.ModuleId, point.PointId, point.ThreadId });
             }
             Assert.Equal(8, processor.Calls.Count);
+        }
+
+        private static int RunSender()
+        {
+            using (var sender = TestFiles.StartMono(Path.Combine(TestFiles.BinFolder, "PipeSender.exe"), string.Empty))
+            {
+                sender.WaitForExit();
+                return sender.Id;
+            }
         }
 
         [Fact]

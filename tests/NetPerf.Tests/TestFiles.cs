@@ -25,17 +25,48 @@ namespace NetPerf.Tests
         public static readonly string BinFolder = AppDomain.CurrentDomain.BaseDirectory;
 
         /// <summary>
-        /// Runs a program of the bin folder under Mono until it exits.
+        /// Starts a program under Mono in the given folder, its input and output redirected.
         /// </summary>
-        public static Process RunMono(string program, string arguments = "")
+        public static Process StartMono(string program, string arguments, string folder = null)
         {
-            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(BinFolder, program) + "\" " + arguments)
+            var start = new ProcessStartInfo("mono", "\"" + program + "\" " + arguments)
             {
-                UseShellExecute = false
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                WorkingDirectory = folder ?? BinFolder
             };
-            var process = Process.Start(start);
-            process.WaitForExit();
-            return process;
+            return Process.Start(start);
+        }
+
+        /// <summary>
+        /// Runs a program under Mono until it exits and returns what it printed.
+        /// </summary>
+        public static string RunMono(string program, string arguments, string folder = null)
+        {
+            using (var process = StartMono(program, arguments, folder))
+            {
+                var output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return output;
+            }
+        }
+
+        /// <summary>
+        /// Runs bin/netperf.exe in the given folder and returns what it printed.
+        /// </summary>
+        public static string Netperf(string folder, string arguments)
+        {
+            return RunMono(Path.Combine(BinFolder, "netperf.exe"), arguments, folder);
+        }
+
+        /// <summary>
+        /// Copies files of the bin folder into the given folder.
+        /// </summary>
+        public static void CopyFromBin(string folder, params string[] names)
+        {
+            foreach (var name in names)
+                File.Copy(Path.Combine(BinFolder, name), Path.Combine(folder, name), true);
         }
 
         public static FilePath Touch(string dir, string name)

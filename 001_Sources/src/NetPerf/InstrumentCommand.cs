@@ -7,6 +7,12 @@ namespace NetPerf
 {
 	internal class InstrumentCommand
 	{
+		public InstrumentCommand()
+		{
+			AssemblyPaths = new List<FilePath>();
+			Excludes = new List<string>();
+		}
+
 		/// <summary>
 		/// Get or set the list of assemblies to instrument.
 		/// </summary>

@@ -312,7 +312,7 @@ namespace NetPerf.Common
                                  .ToArray();
             string result = parts.Length == 1 && Path.IsPathRooted(parts[0])
                                 ? parts[0] + @"\"
-                                : string.Join(Path.DirectorySeparatorChar.ToString(), parts);
+                                : (path[0] == Path.DirectorySeparatorChar ? path.Substring(0, 1) : "") + string.Join(Path.DirectorySeparatorChar.ToString(), parts);
             Contract.Ensures(result != null);
             return result;
         }

@@ -458,7 +458,7 @@ namespace NetPerf
             var starts = startsAndEnds.Where((instr, index) => (index & 1) == 0).ToList();
             var ends = startsAndEnds.Where((instr, index) => (index & 1) == 1).ToList();
 
-            var regions = starts.Zip(ends, (s, e) => new { start = s == null ? int.MinValue : s.Offset, end = e == null ? int.MinValue : e.Offset});
+            var regions = Enumerable.Zip(starts, ends, (s, e) => new { start = s == null ? int.MinValue : s.Offset, end = e == null ? int.MinValue : e.Offset});
             
             if (regions.Any(r => (r.start == int.MinValue || r.end == int.MinValue) && r.start != r.end))
             {

@@ -114,7 +114,7 @@ namespace NetPerf
             TypeReference strRef = mainModule.Import(typeof(string));
             TypeReference intRef = mainModule.Import(typeof(int));
 
-            FieldDefinition prop = new FieldDefinition("InstrumentationData", FieldAttributes.Public | FieldAttributes.Static | FieldAttributes.Literal, strRef);
+            FieldDefinition prop = new FieldDefinition("InstrumentationData", FieldAttributes.Public | FieldAttributes.Static | FieldAttributes.Literal | FieldAttributes.HasDefault, strRef);
 
             type.Fields.Add(prop);
 
@@ -130,10 +130,11 @@ namespace NetPerf
 
             var readerParameters = new ReaderParameters(ReadingMode.Deferred)
             {
-                AssemblyResolver = GlobalAssemblyResolver.Instance,
+                AssemblyResolver = new DefaultAssemblyResolver(),
+                InMemory = true,
                 ReadSymbols = instrumentSeqPts,
                 SymbolStream = (assemblySymbols != null) ? new MemoryStream(File.ReadAllBytes(assemblySymbols.FullPath)) : null,
-                SymbolReaderProvider = new PdbReaderProvider(),
+                SymbolReaderProvider = instrumentSeqPts ? new PdbReaderProvider() : null,
             };
 
             return readerParameters;
@@ -144,9 +145,8 @@ namespace NetPerf
             var instrumentSeqPts = (assemblySymbols != null);
             var assemblyReaderParameters = new WriterParameters
             {
-                SymbolStream = new MemoryStream(),
                 WriteSymbols = instrumentSeqPts,
-                SymbolWriterProvider = new PdbWriterProvider(),
+                SymbolWriterProvider = instrumentSeqPts ? new PdbWriterProvider() : null,
             };
 
             if (keyFile != null)
@@ -361,8 +361,8 @@ namespace NetPerf
                 var attrs = method.CustomAttributes.Select(ca => ca.AttributeType.FullName).ToArray();
 
                 var seqPts = method.Body.Instructions
-                    .Where(i=>i.SequencePoint != null)
-                    .Select(i => i.SequencePoint.Document)
+                    .Where(i => method.DebugInformation.GetSequencePoint(i) != null)
+                    .Select(i => method.DebugInformation.GetSequencePoint(i).Document)
                     .Select(doc => factory.RegisterSourceFile(moduleId, doc.Url, doc.Hash, doc.HashAlgorithm.ToString(), doc.Language.ToString()))
                     .Distinct()
                     .ToArray();
@@ -453,9 +453,9 @@ namespace NetPerf
             foreach(var current in instructions)
             {
                 Instruction seqPtInstr = null;
-                if(controller.WantsSeqPointEndMessages && ShouldInstrumentSequencePoint(current))
+                var seqPt = method.DebugInformation.GetSequencePoint(current);
+                if(controller.WantsSeqPointEndMessages && ShouldInstrumentSequencePoint(current, seqPt))
                 {
-                    var seqPt       = current.SequencePoint;
                     var fileId      = factory.LookupSourceFile(methodId, seqPt.Document.Url);
                     var tracepointId = (fileId == -1) ? factory.RegisterPoint(methodId, default(int?), default(int?), default(int?), default(int?), default(int?))
                                                   : factory.RegisterPoint(methodId, fileId, seqPt.StartLine, seqPt.StartColumn, seqPt.EndLine, seqPt.EndColumn);
@@ -659,12 +659,12 @@ namespace NetPerf
                 {
                     var instr = body.Instructions[i];
                     var str = "    " + instr.ToString();
-                    if(instr.SequencePoint != null)
+                    var sqpt = body.Method.DebugInformation.GetSequencePoint(instr);
+                    if(sqpt != null)
                     {
-                        var sqpt = instr.SequencePoint;
                         str += string.Format(" // \"{0}\"  from {1},{2} to {3},{4}  {5}",
                             sqpt.Document.Url, sqpt.StartLine, sqpt.StartColumn, sqpt.EndLine, sqpt.EndColumn,
-                            ShouldInstrumentSequencePoint(instr) ? "(instrument)" : "(don't instrument)");
+                            ShouldInstrumentSequencePoint(instr, sqpt) ? "(instrument)" : "(don't instrument)");
                     }
 
                     writer.WriteLine(str);
@@ -681,13 +681,13 @@ namespace NetPerf
 
         #region Conditions on instrumentation
 
-        private static bool ShouldInstrumentSequencePoint(Instruction current)
+        private static bool ShouldInstrumentSequencePoint(Instruction current, SequencePoint sequencePoint)
         {
-            if(current == null || current.SequencePoint == null)
+            if(current == null || sequencePoint == null)
                 return false;
 
             // Skip hidden lines
-            if(current.SequencePoint.StartLine == 0xFEEFEE)
+            if(sequencePoint.StartLine == 0xFEEFEE)
                 return false;
 
             // Skip noop

@@ -378,7 +378,7 @@ namespace NetPerf
         [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes", Justification = "Must catch general exceptions here.")]
         private static void CopyAssembliesToFolder(string currentFolder, string destinationFolder, Func<string, bool> reportError)
         {
-            var netPerfAssemblies = new[] { "NetPerf.Client.dll", "Netperf.Core.dll", "Netperf.Core.Interfaces.dll" };
+            var netPerfAssemblies = new[] { "NetPerf.Client.dll", "Netperf.Core.dll", "Netperf.Core.Interfaces.dll", "NetPerf.Common.dll" };
 
             try
             {
@@ -653,7 +653,7 @@ namespace NetPerf
                 {
                     // Try to create a key pair using the contents of the file. If the
                     // file is not actually a keyfile this will fail.
-                    new StrongNameKeyPair(keyFileStream);
+                    var publicKey = new StrongNameKeyPair(keyFileStream).PublicKey;
                 }
                 return true;
             }
@@ -677,7 +677,7 @@ namespace NetPerf
             // NOTE: This uses Cecil because StrongNameIdentityPermission's
             // Matches API cannot handle matching if there is no third parameter
             // specified, only name and public key via the SecurityElement parameter.
-            var assembly = Mono.Cecil.AssemblyDefinition.ReadAssembly(file.FullPath);
+            var assembly = Mono.Cecil.AssemblyDefinition.ReadAssembly(file.FullPath, new Mono.Cecil.ReaderParameters { InMemory = true });
             var hasPublicKey = assembly.Name.HasPublicKey;
             return hasPublicKey;
         }

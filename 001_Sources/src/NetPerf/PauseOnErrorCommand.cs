@@ -1,0 +1,9 @@
+namespace NetPerf
+{
+	/// <summary>
+	/// Asks the console to wait for Enter before it ends when an error occurred.
+	/// </summary>
+	internal class PauseOnErrorCommand
+	{
+	}
+}
