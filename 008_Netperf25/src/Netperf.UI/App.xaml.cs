@@ -5,16 +5,10 @@ using System.Linq;
 using System.Windows;
 using Autofac;
 using NetPerf.Common;
-using NetPerf.Contracts;
 using Netperf_UI.ViewModels;
-using Netperf_UI_Views;
 using NetPerf.Common.Configuration;
-using NetPerf.Common.Api;
-using NetPerf.Common.WinApi;
-using NetPerf.Common.Version;
 using System.Security.Principal;
 using Netperf_UI.ViewModels.StartupWorkflow;
-using NetPerf.Common.Compute;
 
 namespace Netperf_UI
 {

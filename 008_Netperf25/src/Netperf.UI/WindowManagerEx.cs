@@ -1,12 +1,9 @@
 using System;
 using System.Linq;
 using NetPerf.Common;
-using NetPerf.Common.Helpers;
-using NetPerf.Common.Traces;
 using Netperf_UI.ViewModels;
 using System.Windows;
 using Microsoft.Win32;
-using NetPerf.Common.WinApi;
 using System.IO;
 using Caliburn.Micro;
 
