@@ -101,7 +101,7 @@ namespace NetPerf.Tests
 
             TestFiles.CopyFromBin(dir, ClientAssemblies);
             Assert.Equal("42", TestFiles.RunMono(Path.Combine(dir, "Signed.exe"), string.Empty, dir).Trim());
-            Assert.Contains("is strongnamed", Tool(dir, "sn", "-q -v Signed.exe") + Tool(dir, "sn", "-v Signed.exe"));
+            Assert.Contains("is strongnamed", Tool(dir, "sn", "-v Signed.exe"));
         }
 
         private static string Tool(string dir, string tool, string arguments)

@@ -1,27 +1,16 @@
-using System.Diagnostics.Contracts;
 using Caliburn.Micro;
 
 namespace Netperf_UI.ViewModels.StartupWorkflow
 {
     /// <summary>
-    /// The window of the first-startup workflow. <see cref="Finish" /> tells the
-    /// <see cref="AppController" /> (StartupWorkflowFinishedMsg), which records that the first
-    /// startup is done and closes this window.
+    /// The window of the first-startup workflow; the <see cref="AppController" /> closes it when
+    /// it receives the StartupWorkflowFinishedMsg.
     /// </summary>
     class StartupShellVM : Conductor<Screen>
     {
-        private readonly IEventAggregator _events;
-
-        public StartupShellVM(IEventAggregator events)
+        public StartupShellVM()
         {
-            Contract.Requires(events != null);
-            _events = events;
             DisplayName = "Welcome to NetPerf";
-        }
-
-        public void Finish()
-        {
-            _events.Publish(new StartupWorkflowFinishedMsg(this));
         }
     }
 }
