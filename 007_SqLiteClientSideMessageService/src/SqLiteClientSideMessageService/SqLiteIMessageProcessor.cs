@@ -187,6 +187,7 @@ namespace NetPerf.Client
         public void Stop(int processId, long timestamp)
         {
             _threadComplete = true;
+            _timingSaver?.Join();
             ShutDownService();
         }
 
