@@ -25,7 +25,14 @@ namespace NetPerf.Tests
         private static string RunSample(string dir)
         {
             TestFiles.CopyFromBin(dir, ClientAssemblies);
-            return TestFiles.RunMono(Path.Combine(dir, "SampleApp.exe"), string.Empty, dir);
+            using (var sample = TestFiles.StartMono(Path.Combine(dir, "SampleApp.exe"), string.Empty, dir))
+            {
+                // A program that the instrumentation made loop fails the test instead of stopping it.
+                if (!sample.WaitForExit(60000))
+                    sample.Kill();
+                sample.WaitForExit();
+                return sample.StandardOutput.ReadToEnd().Trim() + ", exit " + sample.ExitCode;
+            }
         }
 
         [Fact]
@@ -64,7 +71,7 @@ namespace NetPerf.Tests
             Assert.True(File.Exists(Path.Combine(dir, "backup", "SampleApp.pdb")));
             Assert.Contains("Sample.Program::Square", File.ReadAllText(Path.Combine(dir, "saved.xml")));
             Assert.NotEqual(original, File.ReadAllBytes(Path.Combine(dir, "SampleApp.exe")));
-            Assert.Equal("sum 14, netperf x2", RunSample(dir).Trim());
+            Assert.Equal("sum 14, netperf x2, exit 9", RunSample(dir));
             Assert.Contains("Assembly 'SampleApp.exe' was instrumented in a prior execution.", TestFiles.Netperf(dir, "instrument SampleApp.exe"));
 
             Assert.Contains("Assembly 'SampleApp.exe' has been restored", TestFiles.Netperf(dir, "restore SampleApp.exe"));
@@ -83,7 +90,7 @@ namespace NetPerf.Tests
             Assert.Equal(original, File.ReadAllBytes(Path.Combine(dir, "SampleApp.exe")));
 
             Assert.Contains("Assembly 'SampleApp.exe' has been instrumented.", TestFiles.Netperf(dir, "instrument SampleApp.exe withoutsymbols"));
-            Assert.Equal("sum 14, netperf x2", RunSample(dir).Trim());
+            Assert.Equal("sum 14, netperf x2, exit 9", RunSample(dir));
         }
 
         [Fact]
@@ -120,6 +127,7 @@ namespace NetPerf.Tests
         public void PointsAreSavedWithTheirSourceLines()
         {
             var dir = SampleFolder();
+            var original = RunSample(dir);
 
             TestFiles.Netperf(dir, "instrument SampleApp.exe points");
 
@@ -130,7 +138,7 @@ namespace NetPerf.Tests
             var point = main.Descendants("point").First();
             Assert.Equal((string)source.Attribute("id"), (string)point.Attribute("sourceFileId"));
             Assert.Equal(mainLine, (int)point.Attribute("startLine"));
-            Assert.Equal("sum 14, netperf x2", RunSample(dir).Trim());
+            Assert.Equal(original, RunSample(dir));
         }
 
         [Fact]

@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Threading;
 
 namespace Sample
 {
     /// <summary>
-    /// Test program for netperf: its methods call each other, one of them in a generic class and generic itself.
+    /// Test program for netperf: its methods call each other, one of them in a generic class and generic itself;
+    /// one catches an exception and goes on after its handler and through a foreach.
     /// </summary>
     public static class Program
     {
@@ -13,7 +15,26 @@ namespace Sample
             int total = Sum(3);
             var box = new Box<string>("netperf");
             Console.WriteLine("sum " + total + ", " + box.Describe(2));
-            return 0;
+            return Count(new List<int> { 1, 2, 3 });
+        }
+
+        private static int Count(List<int> values)
+        {
+            int count;
+            try
+            {
+                count = values[values.Count];
+            }
+            catch (ArgumentOutOfRangeException)
+            {
+                count = 1;
+            }
+            count += 2;
+            foreach (var value in values)
+            {
+                count += value;
+            }
+            return count;
         }
 
         private static int Sum(int count)

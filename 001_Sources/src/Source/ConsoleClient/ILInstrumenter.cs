@@ -504,6 +504,21 @@ namespace NetPerf
                         else
                             target.Operand = seqPtInstr;
                     }
+
+                    // Exception handler boundaries at 'current' move with it, so the inserted code stays outside the handler
+                    foreach(var handler in body.ExceptionHandlers)
+                    {
+                        if(handler.TryStart == current)
+                            handler.TryStart = seqPtInstr;
+                        if(handler.TryEnd == current)
+                            handler.TryEnd = seqPtInstr;
+                        if(handler.FilterStart == current)
+                            handler.FilterStart = seqPtInstr;
+                        if(handler.HandlerStart == current)
+                            handler.HandlerStart = seqPtInstr;
+                        if(handler.HandlerEnd == current)
+                            handler.HandlerEnd = seqPtInstr;
+                    }
                 }
             }
         }
