@@ -77,7 +77,7 @@ namespace NetPerf
         }
         
         /// <summary>
-        /// A rethrow instruction is only valid within a catch handler.
+        /// A rethrow instruction is only valid within a catch handler, typed or filtered.
         /// </summary>
         private static VerifyResult VerifyRethrow(MethodBody body)
         {
@@ -88,7 +88,7 @@ namespace NetPerf
             foreach (var instr in rethrowInstructions)
             {
                 IEnumerable<ExceptionHandler> encl = from handler in body.ExceptionHandlers
-                    where handler.HandlerType == ExceptionHandlerType.Catch && IsInstructionBetween(instr, handler.HandlerStart, handler.HandlerEnd)
+                    where (handler.HandlerType == ExceptionHandlerType.Catch || handler.HandlerType == ExceptionHandlerType.Filter) && IsInstructionBetween(instr, handler.HandlerStart, handler.HandlerEnd)
                     select handler; 
                 if (encl.IsEmpty())
                 {

@@ -434,7 +434,7 @@ namespace NetPerf
         private static void InsertInstrumentationCallbacks(int methodId, int moduleId, int assemblyId, MethodBody body, MessagingImports imports, IInstrumentFactory factory)
         {
             var controller = factory.MessageController;
-            var shouldInstrument = controller.WantsMethodEnterMessages || controller.WantsMethodExitMessages;
+            var shouldInstrument = controller.WantsMethodEnterMessages || controller.WantsMethodExitMessages || controller.WantsSeqPointEndMessages;
             
             if(!shouldInstrument)
                 return;
