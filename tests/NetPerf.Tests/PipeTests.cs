@@ -66,9 +66,25 @@ namespace NetPerf.Tests
             Assert.Equal(8, processor.Calls.Count);
         }
 
-        private static int RunSender()
+        [Fact]
+        public void ThreadsThatStartMessagingTogetherShareOneService()
         {
-            using (var sender = TestFiles.StartMono(Path.Combine(TestFiles.BinFolder, "PipeSender.exe"), string.Empty))
+            var processor = new RecordingProcessor();
+            int processId;
+            using (var receiver = new NamedPipesIMessageProcessorReceiverV1(processor, CoreConstants.PIPE_NAME, 1024, 4096))
+            {
+                receiver.Start();
+                processId = RunSender("64");
+                receiver.Stop();
+            }
+
+            Assert.Single(processor.Calls, c => c == processId + " process True");
+            Assert.Equal(128, processor.MethodEvents.Count(m => m.ProcessId == processId));
+        }
+
+        private static int RunSender(string arguments = "")
+        {
+            using (var sender = TestFiles.StartMono(Path.Combine(TestFiles.BinFolder, "PipeSender.exe"), arguments))
             {
                 sender.WaitForExit();
                 return sender.Id;

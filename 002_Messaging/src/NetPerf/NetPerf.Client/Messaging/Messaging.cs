@@ -15,7 +15,8 @@ namespace NetPerf.Client
     public static class Messaging
     {
         private static bool EventsWiredUp;
-        private static IClientMessageService _service;
+        private static volatile IClientMessageService _service;
+        private static readonly object ServiceLock = new object();
         /// <summary>
         /// Get or set the default service to use for all client-based reporting.  If it is not set by the time it is initially used, it will use the Core CoreClientMessageService with a NamedPipesIMessageProcessorSenderV1 message processor.
         /// </summary>
@@ -28,8 +29,14 @@ namespace NetPerf.Client
             {
                 if (_service == null)
                 {
-                    _service = new CoreClientMessageService(new NamedPipesIMessageProcessorSenderV1());
-                    SetupService(null, _service, true);
+                    lock (ServiceLock)
+                    {
+                        if (_service == null)
+                        {
+                            _service = new CoreClientMessageService(new NamedPipesIMessageProcessorSenderV1());
+                            SetupService(null, _service, true);
+                        }
+                    }
                 }
                 return _service;
             }
