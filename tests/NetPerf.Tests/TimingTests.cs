@@ -55,5 +55,29 @@ namespace NetPerf.Tests
                          new[] { "module", "type", "signature", "methodTime", "childTime" }.Select(name => (string)methodA.Attribute(name)));
             Assert.Equal(3, report.Elements("method").Count());
         }
+
+        [Fact]
+        public void ExitsWithoutTheirEntryOrLostOnTheWayKeepTheTreeOfEachThread()
+        {
+            var factory = new InstrumentFactory();
+            var assemblyId = factory.RegisterAssembly("Sample", "AB", HashAlgorithm.SHA512);
+            var moduleId = factory.RegisterModule(assemblyId, "Sample.exe");
+            var typeId = factory.RegisterType(moduleId, "Sample.Program");
+            var a = factory.RegisterMethod(typeId, "System.Void Sample.Program::A()");
+            var b = factory.RegisterMethod(typeId, "System.Void Sample.Program::B()");
+            ErrorTuple error;
+            var processor = new NamedPipeMessageProcessor();
+            processor.RegisterMetadata("Sample", factory.GetMetadataForAssembly(assemblyId, out error));
+            processor.OnNewProcess(9, 1000, 0, "sample", "host");
+
+            // Thread 1 starts with the exit of a B entered before the recording; A runs from 10 to 40.
+            processor.OnMethodExited(9, moduleId, 1, 0, b);
+            processor.OnMethodEntered(9, moduleId, 1, 10, a);
+            processor.OnMethodExited(9, moduleId, 1, 40, a);
+            var timing = new TimingVisitorBase(processor, processor).GetTimingData();
+
+            var times = timing.TimingElements.ToDictionary(t => t.MethodId, t => new[] { t.MethodTime, t.ChildTime });
+            Assert.Equal(new long[] { 30, 0 }, times[a]);
+        }
     }
 }

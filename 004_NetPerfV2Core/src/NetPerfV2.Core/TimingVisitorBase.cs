@@ -59,8 +59,8 @@ namespace NetPerf.Core
 
         protected void ExitMethod(TimingMethod method)
         {
-            TimingMethodNode t = LevelMethod.Peek();
-            if (t.ModuleId == method.ModuleId && t.MethodId == method.MethodId)
+            TimingMethodNode t = LevelMethod.FirstOrDefault();
+            if (t != null && t.ModuleId == method.ModuleId && t.MethodId == method.MethodId)
             {
                 TimingMethodNode n = LevelMethod.Pop();
                 n.Exit(method);
