@@ -155,6 +155,7 @@ namespace NetPerf.Core
                 threads = item.GroupBy(a => a.ThreadId);
                 foreach (var a in threads)
                 {
+                    LevelMethod.Clear();
                     var  methods=a.OrderBy(b=>b.TimeStamp);
                     foreach (var c in methods)
                     {
