@@ -70,10 +70,11 @@ namespace NetPerf.Tests
             processor.RegisterMetadata("Sample", factory.GetMetadataForAssembly(assemblyId, out error));
             processor.OnNewProcess(9, 1000, 0, "sample", "host");
 
-            // Thread 1 starts with the exit of a B entered before the recording; A runs from 10 to 40; a last A
-            // never returns. B on thread 2 runs alone from 50 to 60.
+            // Thread 1 starts with the exit of a B entered before the recording; A (10 to 40) calls a B whose exit
+            // is lost; a last A never returns. B on thread 2 runs alone from 50 to 60.
             processor.OnMethodExited(9, moduleId, 1, 0, b);
             processor.OnMethodEntered(9, moduleId, 1, 10, a);
+            processor.OnMethodEntered(9, moduleId, 1, 20, b);
             processor.OnMethodExited(9, moduleId, 1, 40, a);
             processor.OnMethodEntered(9, moduleId, 1, 45, a);
             processor.OnMethodEntered(9, moduleId, 2, 50, b);
@@ -82,8 +83,8 @@ namespace NetPerf.Tests
 
             // A call without an exit counts 1 tick.
             var times = timing.TimingElements.ToDictionary(t => t.MethodId, t => new[] { t.MethodTime, t.ChildTime });
-            Assert.Equal(new long[] { 31, 0 }, times[a]);
-            Assert.Equal(new long[] { 10, 0 }, times[b]);
+            Assert.Equal(new long[] { 30, 1 }, times[a]);
+            Assert.Equal(new long[] { 11, 0 }, times[b]);
         }
     }
 }

@@ -59,9 +59,10 @@ namespace NetPerf.Core
 
         protected void ExitMethod(TimingMethod method)
         {
-            TimingMethodNode t = LevelMethod.FirstOrDefault();
-            if (t != null && t.ModuleId == method.ModuleId && t.MethodId == method.MethodId)
+            TimingMethodNode t = LevelMethod.FirstOrDefault(item => item.ModuleId == method.ModuleId && item.MethodId == method.MethodId);
+            if (t != null)
             {
+                while (LevelMethod.Peek() != t) { LevelMethod.Pop(); }
                 TimingMethodNode n = LevelMethod.Pop();
                 n.Exit(method);
             }
