@@ -60,8 +60,17 @@ namespace NetPerf.Client
             if (IsConnected || !IsInitialized)
             {
                 if (IsInitialized)
-                    _pipe.RecordMethodEntrance(ProcessID, threadId,
-                        Stopwatch.GetTimestamp(), methodId);
+                {
+                    try
+                    {
+                        _pipe.RecordMethodEntrance(ProcessID, threadId,
+                            Stopwatch.GetTimestamp(), methodId);
+                    }
+                    catch (CommunicationException)
+                    {
+                        IsConnected = false;
+                    }
+                }
                 else
                 {
                     int procId = ProcessID;
@@ -81,8 +90,17 @@ namespace NetPerf.Client
             if (IsConnected || !IsInitialized)
             {
                 if (IsInitialized)
-                    _pipe.RecordGenericMethodEntrance(ProcessID, threadId,
-                        Stopwatch.GetTimestamp(), methodId, classTypes, methodTypes);
+                {
+                    try
+                    {
+                        _pipe.RecordGenericMethodEntrance(ProcessID, threadId,
+                            Stopwatch.GetTimestamp(), methodId, classTypes, methodTypes);
+                    }
+                    catch (CommunicationException)
+                    {
+                        IsConnected = false;
+                    }
+                }
                 else
                 {
                     int procId = ProcessID;
@@ -102,8 +120,17 @@ namespace NetPerf.Client
             if (IsConnected || !IsInitialized)
             {
                 if (IsInitialized)
-                    _pipe.RecordMethodExit(ProcessID, threadId,
-                        Stopwatch.GetTimestamp(), methodId);
+                {
+                    try
+                    {
+                        _pipe.RecordMethodExit(ProcessID, threadId,
+                            Stopwatch.GetTimestamp(), methodId);
+                    }
+                    catch (CommunicationException)
+                    {
+                        IsConnected = false;
+                    }
+                }
                 else
                 {
                     int procId = ProcessID;
@@ -123,8 +150,17 @@ namespace NetPerf.Client
             if (IsConnected || !IsInitialized)
             {
                 if (IsInitialized)
-                    _pipe.RecordGenericMethodExit(ProcessID, threadId,
-                        Stopwatch.GetTimestamp(), methodId, classTypes, methodTypes);
+                {
+                    try
+                    {
+                        _pipe.RecordGenericMethodExit(ProcessID, threadId,
+                            Stopwatch.GetTimestamp(), methodId, classTypes, methodTypes);
+                    }
+                    catch (CommunicationException)
+                    {
+                        IsConnected = false;
+                    }
+                }
                 else
                 {
                     int procId = ProcessID;
@@ -144,8 +180,17 @@ namespace NetPerf.Client
             if (IsConnected || !IsInitialized)
             {
                 if (IsInitialized)
-                    _pipe.RecordInstrumentationPoint(ProcessID, threadId,
-                        Stopwatch.GetTimestamp(), pointId);
+                {
+                    try
+                    {
+                        _pipe.RecordInstrumentationPoint(ProcessID, threadId,
+                            Stopwatch.GetTimestamp(), pointId);
+                    }
+                    catch (CommunicationException)
+                    {
+                        IsConnected = false;
+                    }
+                }
                 else
                 {
                     int procId = ProcessID;
@@ -209,7 +254,7 @@ namespace NetPerf.Client
                     {
                         message.Invoke(_pipe);
                     }
-                    catch (EndpointNotFoundException e)
+                    catch (CommunicationException)
                     {
                         // stop sending, the rest stays queued
                         IsConnected = false;
@@ -223,6 +268,7 @@ namespace NetPerf.Client
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private static int SetupCurrentThread()
         {
             if (IsConnected || !IsInitialized)
@@ -252,7 +298,7 @@ namespace NetPerf.Client
 
                     return threadID;
                 }
-                catch (EndpointNotFoundException e)
+                catch (CommunicationException)
                 {
                     IsConnected = false;
                 }
@@ -261,6 +307,7 @@ namespace NetPerf.Client
             return -1;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private static void SetupCurrentAssembly(Assembly current)
         {
             if (IsConnected || !IsInitialized)
@@ -286,7 +333,7 @@ namespace NetPerf.Client
 
                     _knownAssemblies.Add(assemName);
                 }
-                catch (EndpointNotFoundException e)
+                catch (CommunicationException)
                 {
                     IsConnected = false;
                 }
