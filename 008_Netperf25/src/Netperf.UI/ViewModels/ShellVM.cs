@@ -322,7 +322,10 @@ namespace Netperf_UI.ViewModels
 			{
 				ReplaceRecentMenuItem(null, _currentSettings.ConfigFilePath);
 			}
-			_currentSettings.ConfigFilePath = previousPath;
+			if (!updateMRUList)
+			{
+				_currentSettings.ConfigFilePath = previousPath;
+			}
 		}
 
 		private void ExecuteSaveConfigAs(object notUsed)
