@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Microsoft.Data.Sqlite;
 using NetPerf.Client;
 using NetPerf.Common;
@@ -82,6 +83,41 @@ namespace NetPerf.Tests
                     new[] { plainId + "|System.Void Sample.Box`1::Run()", genericId + "|T Sample.Box`1::Get<U>()", otherId + "|System.Void Other.Thing::Go()" },
                     Rows(db, "select id, signature from InstrumentationMethodData order by rowid"));
                 Assert.Equal(new[] { pointId + "|" + fileId + "|10|9|10|30" }, Rows(db, "select id, sourceFileId, startLine, startColumn, endLine, endColumn from InstrumentationPointData"));
+            }
+        }
+
+        [Fact]
+        public void MetadataRegisteredWhileTheSaverWritesIsStoredWithEveryEvent()
+        {
+            var metadata = new string[2];
+            for (int i = 0; i < metadata.Length; i++)
+            {
+                var factory = new InstrumentFactory();
+                var assemblyId = factory.RegisterAssembly("Sample" + i, "AB", HashAlgorithm.SHA512);
+                factory.RegisterMethod(factory.RegisterType(factory.RegisterModule(assemblyId, "Sample" + i + ".dll"), "Sample.Thing"), "System.Void Sample.Thing::Go()");
+                ErrorTuple error;
+                metadata[i] = factory.GetMetadataForAssembly(assemblyId, out error);
+            }
+            var folder = TestFiles.NewFolder();
+            var previous = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = folder;
+            var processor = new SqLiteIMessageProcessor();
+            Environment.CurrentDirectory = previous;
+
+            processor.RegisterMetadata("Sample0", metadata[0]);
+            for (int i = 0; i < 20000; i++)
+                processor.OnMethodEntered(42, 1, 7, i, 1);
+            // The saver's transaction holds a journal file open while it writes the events.
+            var journal = Directory.GetFiles(folder, "*.db3").Single() + "-journal";
+            Assert.True(SpinWait.SpinUntil(() => File.Exists(journal), 10000));
+            processor.RegisterMetadata("Sample1", metadata[1]);
+            processor.Stop(42, 20000);
+
+            using (var db = new SqliteConnection("Data Source=" + journal.Replace("-journal", string.Empty) + ";Mode=ReadOnly;Pooling=False"))
+            {
+                db.Open();
+                Assert.Equal(new[] { "20000" }, Rows(db, "select count(*) from TimingMethod"));
+                Assert.Equal(new[] { "Sample0.dll", "Sample1.dll" }, Rows(db, "select name from InstrumentationModuleData order by rowid"));
             }
         }
 

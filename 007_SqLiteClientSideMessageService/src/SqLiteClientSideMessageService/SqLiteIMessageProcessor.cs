@@ -219,7 +219,10 @@ namespace NetPerf.Client
 
                 return;
             }
-            InsertAssemblyMetadata(_db, data);
+            lock (_dbSync)
+            {
+                InsertAssemblyMetadata(_db, data);
+            }
         }
 
         TimingGenericParameters GetGenericParameters(string[] types)
