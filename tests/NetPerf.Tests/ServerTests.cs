@@ -33,13 +33,18 @@ namespace NetPerf.Tests
             receiver.SetupNewProcess(5, "sample", "host", 1000, 1);
             receiver.RecordMethodEntrance(5, 1, 2, methodId);
             receiver.RecordGenericMethodExit(5, 1, 3, 999, new[] { "System.Int32" }, null);
+            // Messages are handled in the order they came.
+            for (int timestamp = 4; timestamp < 200; timestamp++)
+                receiver.RecordMethodExit(5, 1, timestamp, methodId);
 
             var watch = Stopwatch.StartNew();
-            while (lines.Count < 3 && watch.ElapsedMilliseconds < 10000)
+            while (lines.Count < 199 && watch.ElapsedMilliseconds < 10000)
                 Thread.Sleep(10);
-            Assert.Contains("[1] new process started: sample", lines);
-            Assert.Contains("[2] method entered: System.Void Sample.Program::Run()", lines);
-            Assert.Contains("[3] method exited: No method w/ id: 999  w/ closed types System.Int32, ", lines);
+            Assert.Equal("[1] new process started: sample", lines[0]);
+            Assert.Equal("[2] method entered: System.Void Sample.Program::Run()", lines[1]);
+            Assert.Equal("[3] method exited: No method w/ id: 999  w/ closed types System.Int32, ", lines[2]);
+            for (int timestamp = 4; timestamp < 200; timestamp++)
+                Assert.Equal("[" + timestamp + "] method exited: System.Void Sample.Program::Run()", lines[timestamp - 1]);
         }
 
         [Fact]

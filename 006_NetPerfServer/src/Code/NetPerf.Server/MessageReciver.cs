@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.ServiceModel;
 using System.Threading;
 using NetPerf.Core.Interfaces;
@@ -9,6 +10,7 @@ namespace NetPerf.Server
     internal class MessageReciever : IMessagingContract
     {
         private readonly IMessageProcessor _processor;
+        private readonly ConcurrentQueue<Action> _messages = new ConcurrentQueue<Action>();
         public MessageReciever(IMessageProcessor callback)
         {
             if (callback == null){throw new ArgumentNullException("callback");}
@@ -17,44 +19,58 @@ namespace NetPerf.Server
 
         public void SetupNewProcess(int processId, string processName, string machineName, long ticksPerSecond, long timestamp)
         {
-            ThreadPool.QueueUserWorkItem(ThreadPoolExecute, new Action(() => _processor.OnNewProcess(processId, ticksPerSecond, timestamp, processName, machineName)));
+            Dispatch(() => _processor.OnNewProcess(processId, ticksPerSecond, timestamp, processName, machineName));
         }
         public void SetupNewThread(int processId, long timestamp, int threadID, string threadName)
         {
-            ThreadPool.QueueUserWorkItem(ThreadPoolExecute, new Action(() => _processor.OnNewThread(processId, timestamp, threadID, threadName)));
+            Dispatch(() => _processor.OnNewThread(processId, timestamp, threadID, threadName));
         }
         public void SetupNewAssembly(int processId, long timestamp, string assemblyIdentity)
         {
-            ThreadPool.QueueUserWorkItem(ThreadPoolExecute, new Action(() => _processor.OnNewAssembly(processId, timestamp, assemblyIdentity)));
+            Dispatch(() => _processor.OnNewAssembly(processId, timestamp, assemblyIdentity));
         }
 
         public void RecordMethodEntrance(int processId, int threadId, long timestamp, int methodId)
         {
-            ThreadPool.QueueUserWorkItem(ThreadPoolExecute, new Action(() => _processor.OnMethodEntered(processId, 0, threadId, timestamp, methodId)));
+            Dispatch(() => _processor.OnMethodEntered(processId, 0, threadId, timestamp, methodId));
         }
         public void RecordGenericMethodEntrance(int processId, int threadId, long timestamp, int methodId, string[] classTypes, string[] methodTypes)
         {
-            ThreadPool.QueueUserWorkItem(ThreadPoolExecute, new Action(() => _processor.OnGenericMethodEntered(processId, 0, threadId, timestamp, methodId, classTypes, methodTypes)));
+            Dispatch(() => _processor.OnGenericMethodEntered(processId, 0, threadId, timestamp, methodId, classTypes, methodTypes));
         }
 
         public void RecordMethodExit(int processId, int threadId, long timestamp, int methodId)
         {
-            ThreadPool.QueueUserWorkItem(ThreadPoolExecute, new Action(() => _processor.OnMethodExited(processId, 0, threadId, timestamp, methodId)));
+            Dispatch(() => _processor.OnMethodExited(processId, 0, threadId, timestamp, methodId));
         }
         public void RecordGenericMethodExit(int processId, int threadId, long timestamp, int methodId, string[] classTypes, string[] methodTypes)
         {
-            ThreadPool.QueueUserWorkItem(ThreadPoolExecute, new Action(() => _processor.OnGenericMethodExited(processId, 0, threadId, timestamp, methodId, classTypes, methodTypes)));
+            Dispatch(() => _processor.OnGenericMethodExited(processId, 0, threadId, timestamp, methodId, classTypes, methodTypes));
         }
 
         public void RecordInstrumentationPoint(int processId, int threadid, long timestamp, int pointId)
         {
-            ThreadPool.QueueUserWorkItem(ThreadPoolExecute, new Action(() => _processor.OnPointHit(processId, 0, threadid, timestamp, pointId)));
+            Dispatch(() => _processor.OnPointHit(processId, 0, threadid, timestamp, pointId));
         }
 
-        private void ThreadPoolExecute(object actionFunc)
+        /// <summary>
+        /// Queues the message and hands it to the thread pool; the messages reach the processor one at a time,
+        /// in the order they came.
+        /// </summary>
+        private void Dispatch(Action message)
         {
-            var func = ((Action)actionFunc);
-            func();
+            _messages.Enqueue(message);
+            ThreadPool.QueueUserWorkItem(ThreadPoolExecute);
+        }
+
+        private void ThreadPoolExecute(object notUsed)
+        {
+            lock (_messages)
+            {
+                Action func;
+                _messages.TryDequeue(out func);
+                func();
+            }
         }
     }
 }
