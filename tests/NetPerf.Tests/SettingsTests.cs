@@ -60,6 +60,19 @@ namespace NetPerf.Tests
         }
 
         [Fact]
+        public void NpconfigReportWithChildElementIsRead()
+        {
+            var file = Path.Combine(TestFiles.NewFolder(), "child.npconfig");
+            File.WriteAllText(file, "<netperfsettings version=\"1\"><summaryReport active=\"True\" outputFile=\"s.html\"><note /></summaryReport><keyfile>k.snk</keyfile></netperfsettings>");
+
+            var read = InstrumentationSettingsParser.Read(FilePath.Parse(file));
+
+            Assert.True(read.WasSuccess, read.ErrorMessage);
+            Assert.Equal("s.html", read.Data.SummaryReport.OutputFile.FileName);
+            Assert.Equal("k.snk", read.Data.StrongNameKeyFile.FileName);
+        }
+
+        [Fact]
         public void SettingsReportMissingExecutableNoAssembliesAndActiveReportWithoutFile()
         {
             var dir = TestFiles.NewFolder();

@@ -49,6 +49,7 @@ namespace System.Xml
                 throw new XmlException(String.Format("Unexpected element name: '{0}'. Expected: '{1}'.", thisElementName, expectedElementName));
 
             readAttribute = readAttribute ?? ((pbag, rdr, attributeName) => pbag[attributeName] = rdr.Value);
+            readChildElement = readChildElement ?? ((rdr, childName, elem) => rdr.Skip());
 
             var isEmptyElement = reader.IsEmptyElement;
             var propertyBag = new PropertyBag();
