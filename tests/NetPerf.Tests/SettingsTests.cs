@@ -77,6 +77,7 @@ namespace NetPerf.Tests
         {
             var dir = TestFiles.NewFolder();
             var settings = InstrumentationSettingsParser.DefaultSettings;
+            Assert.Equal("An executable is required.", settings["ApplicationToRun"]);
             settings.ApplicationToRun = FilePath.Parse(Path.Combine(dir, "gone.exe"));
             settings.SummaryReport = new ReportSetting { IsActive = true };
             settings.ExtractReport = new ReportSetting { IsActive = false };

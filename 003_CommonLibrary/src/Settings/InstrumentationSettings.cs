@@ -197,7 +197,7 @@ namespace NetPerf.Common.Configuration
                 validator.Add(v => v.RuleFor(x => x.ApplicationToRun)
                     .NotNull().WithMessage("An executable is required.")
                     .SetValidator(new FileExistsValidator())
-                    .When(x => x.ApplicationToRun != null)
+                    .When(x => x.ApplicationToRun != null, ApplyConditionTo.CurrentValidator)
                     .WithMessage("The executable must exist."));
 
                 validator.Add(v => v.RuleFor(x => x.StrongNameKeyFile)
