@@ -220,7 +220,7 @@ namespace NetPerf.Common
 
         public override int GetHashCode()
         {
-            int hashCode = FullPath.GetHashCode();
+            int hashCode = StringComparer.OrdinalIgnoreCase.GetHashCode(Path.GetFullPath(FullPath).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar));
             return hashCode;
         }
 

@@ -197,7 +197,7 @@ namespace NetPerf.Common
         }
         public override int GetHashCode()
         {
-            var result = FullPath.GetHashCode();
+            var result = StringComparer.OrdinalIgnoreCase.GetHashCode(FileName) ^ ParentDirectory.GetHashCode();
             return result;
         }
         public FilePath MakeRelativeTo(DirectoryPath newRootPath)
