@@ -26,13 +26,13 @@ namespace System.Linq
 
         public static bool ContainsDuplicates<T>(this IEnumerable<T> items, Func<T, T, bool> equalityComparer)
         {
-            return items.Any(i => items.Any(ii => !ReferenceEquals(i, ii) && equalityComparer(i, ii)));
+            return items.Where((i, index) => items.Skip(index + 1).Any(ii => equalityComparer(i, ii))).Any();
         }
 
         public static IEnumerable<T> Distinct<T>(this IEnumerable<T> items, Func<T, T, bool> comparer)
         {
             // custom extension to use a lambda to provide an IEqualityComparer
-            return items.Distinct(new GenericEqualityComparer<T>(comparer, null));
+            return items.Distinct(new GenericEqualityComparer<T>(comparer, item => 0));
         }
 
         public static bool DoesNotContain<T>(this IEnumerable<T> items, Func<T, bool> predicate)
