@@ -47,9 +47,10 @@ namespace System.Collections.Generic
         public static TReturn AtomicAdd<TKey, TValue, TReturn>(this IDictionary<TKey, TValue> storage, TKey key, Func<TValue> getNewValue, Func<TValue, TReturn> getReturnVal)
         {
             TValue container;
-            // Fast path, value for key already exists
-            if (storage.TryGetValue(key, out container))
-                return getReturnVal(container);
+            // Value for key already exists; read under the lock, as a plain dictionary may not be read while another thread adds
+            lock (((System.Collections.ICollection)storage).SyncRoot)
+                if (storage.TryGetValue(key, out container))
+                    return getReturnVal(container);
 
             // Potential addition, take a lock for it.
             lock (((System.Collections.ICollection)storage).SyncRoot)
