@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Text;
 using System.Xml.Serialization;
 using NetPerf.Common;
 using NetPerf.Common.Configuration;
@@ -18,6 +19,38 @@ namespace NetPerf.Tests
 
             [XmlArray("tags"), XmlArrayItem("tag")]
             public List<string> Tags { get; set; }
+        }
+
+        public enum Shade { Light, Dark }
+
+        public class Styled
+        {
+            [XmlAttribute("name")]
+            public string Name { get; set; }
+
+            [XmlAttribute("rate")]
+            public decimal Rate { get; set; }
+
+            public Shade Shade { get; set; }
+
+            public string Note { get; set; }
+
+            public List<int> Sizes { get; set; }
+        }
+
+        [Fact]
+        public void StringDecimalEnumAndNullPropertiesRoundTripPastAnUnknownElement()
+        {
+            var stream = new MemoryStream();
+            ConfigSerializer.Serialize(new Styled { Name = "n", Rate = 1.5m, Shade = Shade.Dark }, stream);
+            var xml = Encoding.UTF8.GetString(stream.ToArray()).Replace("<Shade>", "<extra><a /></extra><Shade>");
+
+            var read = ConfigSerializer.Deserialize<Styled>(new MemoryStream(Encoding.UTF8.GetBytes(xml)));
+
+            Assert.Equal("n", read.Name);
+            Assert.Equal(1.5m, read.Rate);
+            Assert.Equal(Shade.Dark, read.Shade);
+            Assert.Null(read.Note);
         }
 
         [Fact]

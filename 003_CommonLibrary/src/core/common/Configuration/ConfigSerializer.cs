@@ -334,6 +334,8 @@ namespace NetPerf.Common.Configuration
                 return Boolean.Parse(elemText);
             if (itemType == typeof(Char))
                 return Char.Parse(elemText);
+            if (itemType.IsEnum)
+                return Enum.Parse(itemType, elemText);
 
             throw new InvalidOperationException(string.Format("The type '{0}' is not one of the built-in types.", itemType.FullName));
         }
@@ -380,7 +382,7 @@ namespace NetPerf.Common.Configuration
                 throw new InvalidOperationException("Cannot deserialize attributes of type 'object'.");
             }
 
-            if (attributes.Any(attr => !attr.Info.PropertyType.IsPrimitive))
+            if (attributes.Any(attr => !IsBuiltInType(attr.Info.PropertyType)))
             {
                 throw new InvalidOperationException("Cannot deserialize attributes that are not of a built-in type.");
             }
@@ -432,9 +434,9 @@ namespace NetPerf.Common.Configuration
                     else
                         current.Info.SetValue(result, obj, null);
                 }
-                else // nothing found, read over the unknown element with string.Empty
+                else // nothing found, skip over the unknown element
                 {
-                    reader.ReadElementString();
+                    reader.Skip();
                 }
             } // while reader.IsWithinElement
 
@@ -629,7 +631,7 @@ namespace NetPerf.Common.Configuration
                 throw new InvalidOperationException("Cannot serialize attributes of type 'object'.");
             }
 
-            if (attribs.Any(pi => !pi.Info.PropertyType.IsPrimitive))
+            if (attribs.Any(pi => !IsBuiltInType(pi.Info.PropertyType)))
             {
                 throw new InvalidOperationException("Cannot serialize attributes that are not of a built-in type.");
             }
@@ -669,11 +671,11 @@ namespace NetPerf.Common.Configuration
         private static void WriteBuiltInType(XmlWriter writer, object elementValue, string elementName, bool asAttribute = false)
         {
             if (writer == null) throw new ArgumentNullException("writer");
-            if (elementValue == null) throw new ArgumentNullException("elementValue");
+            if (elementValue == null) return;
             if (elementName.IsNullOrWhitespace()) throw new ArgumentOutOfRangeException("elementNama", "Cannot be null or empty");
 
             var nType = elementValue.GetType();
-            if (!BaseTypes.Contains(bit => bit == nType))
+            if (!IsBuiltInType(nType))
             {
                 throw new ArgumentOutOfRangeException("elementValue", 
                     String.Format("Unhandled type: '{0}'. Must be one of the built-in types.", nType.FullName));
@@ -689,7 +691,7 @@ namespace NetPerf.Common.Configuration
         private static void WriteGenericList(XmlWriter writer, object value, string listName, string listItemName)
         {
             if (writer == null) throw new ArgumentNullException("writer");
-            if (value == null) throw new ArgumentNullException("value");
+            if (value == null) return;
             if (listName.IsNullOrWhitespace()) throw new ArgumentOutOfRangeException("listName", "Cannot be null or empty");
             if (listItemName.IsNullOrWhitespace()) throw new ArgumentOutOfRangeException("listItemName", "Cannot be null or empty");
 
