@@ -144,7 +144,11 @@ namespace System
             set { if(_interfaceStub != null) _interfaceStub.WindowWidth = value; else Console.WindowWidth = value; }
         }
 
-        public static event ConsoleCancelEventHandler CancelKeyPress;
+        public static event ConsoleCancelEventHandler CancelKeyPress
+        {
+            add { if(_interfaceStub != null) _interfaceStub.CancelKeyPress += value; else Console.CancelKeyPress += value; }
+            remove { if(_interfaceStub != null) _interfaceStub.CancelKeyPress -= value; else Console.CancelKeyPress -= value; }
+        }
 
         public static void Beep()
         {

@@ -34,6 +34,7 @@ namespace NetPerf.Common.SystemStubs
         int WindowLeft { get; set; }
         int WindowTop { get; set; }
         int WindowWidth { get; set; }
+        event ConsoleCancelEventHandler CancelKeyPress;
         void Beep();
         void Beep(int frequency, int duration);
         void Clear();
