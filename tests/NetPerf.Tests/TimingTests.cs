@@ -10,20 +10,28 @@ namespace NetPerf.Tests
 {
     public class TimingTests
     {
-        [Fact]
-        public void NestedCallsGiveMethodAndChildTimesThatTheExtractReportNames()
+        /// <summary>A processor that knows process 9 and the methods A, B and C&lt;T&gt; of Sample.Program.</summary>
+        private static NamedPipeMessageProcessor Recording(out int moduleId, out int a, out int b, out int c)
         {
             var factory = new InstrumentFactory();
             var assemblyId = factory.RegisterAssembly("Sample", "AB", HashAlgorithm.SHA512);
-            var moduleId = factory.RegisterModule(assemblyId, "Sample.exe");
+            moduleId = factory.RegisterModule(assemblyId, "Sample.exe");
             var typeId = factory.RegisterType(moduleId, "Sample.Program");
-            var a = factory.RegisterMethod(typeId, "System.Void Sample.Program::A()");
-            var b = factory.RegisterMethod(typeId, "System.Void Sample.Program::B()");
-            var c = factory.RegisterMethod(typeId, "T Sample.Program::C<T>()");
+            a = factory.RegisterMethod(typeId, "System.Void Sample.Program::A()");
+            b = factory.RegisterMethod(typeId, "System.Void Sample.Program::B()");
+            c = factory.RegisterMethod(typeId, "T Sample.Program::C<T>()");
             ErrorTuple error;
             var processor = new NamedPipeMessageProcessor();
             processor.RegisterMetadata("Sample", factory.GetMetadataForAssembly(assemblyId, out error));
             processor.OnNewProcess(9, 1000, 0, "sample", "host");
+            return processor;
+        }
+
+        [Fact]
+        public void NestedCallsGiveMethodAndChildTimesThatTheExtractReportNames()
+        {
+            int moduleId, a, b, c;
+            var processor = Recording(out moduleId, out a, out b, out c);
 
             // A runs from 0 to 100 and calls B (10 to 30) and C (40 to 45); D on another thread runs alone.
             processor.OnMethodEntered(9, moduleId, 1, 0, a);
@@ -59,16 +67,8 @@ namespace NetPerf.Tests
         [Fact]
         public void ExitsWithoutTheirEntryOrLostOnTheWayKeepTheTreeOfEachThread()
         {
-            var factory = new InstrumentFactory();
-            var assemblyId = factory.RegisterAssembly("Sample", "AB", HashAlgorithm.SHA512);
-            var moduleId = factory.RegisterModule(assemblyId, "Sample.exe");
-            var typeId = factory.RegisterType(moduleId, "Sample.Program");
-            var a = factory.RegisterMethod(typeId, "System.Void Sample.Program::A()");
-            var b = factory.RegisterMethod(typeId, "System.Void Sample.Program::B()");
-            ErrorTuple error;
-            var processor = new NamedPipeMessageProcessor();
-            processor.RegisterMetadata("Sample", factory.GetMetadataForAssembly(assemblyId, out error));
-            processor.OnNewProcess(9, 1000, 0, "sample", "host");
+            int moduleId, a, b, c;
+            var processor = Recording(out moduleId, out a, out b, out c);
 
             // Thread 1 starts with the exit of a B entered before the recording; A (10 to 40) calls a B whose exit
             // is lost; a last A never returns. B on thread 2 runs alone from 50 to 60.
