@@ -52,16 +52,14 @@ namespace NetPerf
 		{
 			get
 			{
-				var result = BackupDirectory != null;
-				return result;
+				return BackupDirectory != null;
 			}
 		}
 		public bool HasGlobalKeyFile
 		{
 			get
 			{
-				var result = GlobalKeyFile != null;
-				return result;
+				return GlobalKeyFile != null;
 			}
 		}
 

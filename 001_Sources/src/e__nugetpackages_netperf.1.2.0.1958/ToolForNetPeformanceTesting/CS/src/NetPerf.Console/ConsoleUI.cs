@@ -235,8 +235,8 @@ namespace NetPerf
                                 (processor.MethodEvents.Count > 0))
                             {
                                 // Use the TimingVisitor to calculate the timing data and populate the TimingData int class
-                                var timign = new TimingVisitorBase(processor, processor);
-                                var timingData = timign.GetTimingData();
+                                var timing = new TimingVisitorBase(processor, processor);
+                                var timingData = timing.GetTimingData();
 
                                 double totalMethodTime = timingData.TotalMethodTime;
                                 double totalChildTime = timingData.TotalChildTime;
@@ -308,10 +308,10 @@ namespace NetPerf
             var requires = new Func<string, bool>(
                    (path) =>
                    {
-                       return (path == null || !DirectyHasFileCreatePermission(path)
+                       return (path == null || !DirectoryHasFileCreatePermission(path)
                              || path.IndexOf(@"\Program Files", StringComparison.OrdinalIgnoreCase) == -1);
                    });
-            if (DirectyHasFileCreatePermission(command.GetExecutingFolder()))
+            if (DirectoryHasFileCreatePermission(command.GetExecutingFolder()))
             {
                 CopyAssembliesToFolder(folder, command.GetExecutingFolder(), requires);
             }
@@ -323,7 +323,7 @@ namespace NetPerf
             // Only copy to the application base path, if it is not the same folder as the executing path
             if (command.ApplicationBasePath != null)
             {
-                if (DirectyHasFileCreatePermission(command.ApplicationBasePath))
+                if (DirectoryHasFileCreatePermission(command.ApplicationBasePath))
                 {
                     CopyAssembliesToFolder(folder, command.ApplicationBasePath, requires);
                 }
@@ -352,7 +352,7 @@ namespace NetPerf
         }
         private static List<string> _pathsCopied = new List<string>();
 
-        private static bool DirectyHasFileCreatePermission(string p)
+        private static bool DirectoryHasFileCreatePermission(string p)
         {
             var fileName = System.IO.Path.Combine(p, Guid.NewGuid().ToString() + ".tmp");
             try
@@ -455,12 +455,12 @@ namespace NetPerf
         {
             var processor = new NamedPipeMessageProcessor();
 
-            using (var recver = new NetPerf.Core.NamedPipesIMessageProcessorReceiverV1(
-                processor, "NetPerfPipeV1", 1024, 4096))
+            using (var receiver = new NetPerf.Core.NamedPipesIMessageProcessorReceiverV1(
+                processor, CoreConstants.PIPE_NAME, 1024, 4096))
             {
                 try
                 {
-                    recver.Start();
+                    receiver.Start();
 
                     ProcessStartInfo startInfo = new ProcessStartInfo(
                         runProcessCmd.ApplicationToRun, runProcessCmd.ApplicationParameters);
@@ -480,7 +480,7 @@ namespace NetPerf
                     Process process = Process.Start(startInfo);
                     process.WaitForExit();
 
-                    recver.Stop();
+                    receiver.Stop();
                 }
                 catch (Exception execEx)
                 {
@@ -590,14 +590,14 @@ namespace NetPerf
                     }
 
                     // Determine whether the assembly was already instrumented in a prior execution.
-                    bool canBackup = ILInstrumenter.IsAssemblyInstrumented(assemblyPath, hasSymbols ? symbolsPath : null);
-                    if (canBackup)
+                    bool alreadyInstrumented = ILInstrumenter.IsAssemblyInstrumented(assemblyPath, hasSymbols ? symbolsPath : null);
+                    if (alreadyInstrumented)
                     {
                         result.AssembliesAlreadyInstrumented = true;
                     }
 
                     FilePath backupAssemblyPath = assemblyPath.ChangeParentDirectory(backupDir);
-                    if (!File.Exists(backupAssemblyPath) || !canBackup)
+                    if (!File.Exists(backupAssemblyPath) || !alreadyInstrumented)
                     {
                         // Save a backup copy of the original unmodified assembly and its symbols
                         System.IO.File.Copy(assemblyPath, backupAssemblyPath, true);
@@ -614,7 +614,7 @@ namespace NetPerf
                         globalKeyFile, (NetPerf.Common.Instrumentation.IInstrumentFactory)result.Factory);
 
                     // Report the status of instrumentation to the user.
-                    if (canBackup)
+                    if (alreadyInstrumented)
                     {
                     Console.WriteLine("Assembly '{0}' was instrumented in a prior execution.",
                         assemblyPath.FileName);
@@ -678,8 +678,7 @@ namespace NetPerf
             // Matches API cannot handle matching if there is no third parameter
             // specified, only name and public key via the SecurityElement parameter.
             var assembly = Mono.Cecil.AssemblyDefinition.ReadAssembly(file.FullPath, new Mono.Cecil.ReaderParameters { InMemory = true });
-            var hasPublicKey = assembly.Name.HasPublicKey;
-            return hasPublicKey;
+            return assembly.Name.HasPublicKey;
         }
 
 
