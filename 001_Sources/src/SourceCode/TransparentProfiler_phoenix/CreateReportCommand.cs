@@ -21,9 +21,9 @@ namespace NetPerf
             // if file exists, delete it before
             try
             {
-                if (File.Exists((string)OutputFile))
+                if (File.Exists(OutputFile))
                 {
-                    File.Delete((string)OutputFile);
+                    File.Delete(OutputFile);
                 }
             }
             catch (Exception)
@@ -31,7 +31,7 @@ namespace NetPerf
                 // ignore if any problem deleting
             }
 
-            using (FileStream outputFileStream = File.Open((string)OutputFile, FileMode.OpenOrCreate, FileAccess.Write))
+            using (FileStream outputFileStream = File.Open(OutputFile, FileMode.OpenOrCreate, FileAccess.Write))
             {
                 switch (this.TypeOfReport)
                 {
@@ -62,13 +62,13 @@ namespace NetPerf
             var xsltSheet = new XslCompiledTransform(true);
             xsltSheet.Load(xslFileName);
 
-            var productReader = XmlReader.Create(XmlReportData, null);
+            var reportReader = XmlReader.Create(XmlReportData, null);
 
             // when saving it with an identity transformation then the xml:space="preserve" attributes get erased.
             XmlWriterSettings outputSettings = xsltSheet.OutputSettings.Clone();
             outputSettings.CheckCharacters = false;
-            var sysWriter = XmlWriter.Create(outputStream, outputSettings);
-            xsltSheet.Transform(productReader, null, sysWriter, new XmlUrlResolver());
+            var outputWriter = XmlWriter.Create(outputStream, outputSettings);
+            xsltSheet.Transform(reportReader, null, outputWriter, new XmlUrlResolver());
         }
 
         private void CreateExtractReport(IInstrumentationDataMapAndInstances map, TimingDataInformation data, Stream outputStream)

@@ -120,7 +120,7 @@ namespace NetPerf
                     return Error("No other command may be given with 'useconfig'.");
                 var settings = InstrumentationSettingsParser.Read(configFile);
                 if (settings.HasError)
-                    return Error("Unable to read the configuration file '{0}': {1}", (string)configFile, settings.ErrorMessage);
+                    return Error("Unable to read the configuration file '{0}': {1}", configFile, settings.ErrorMessage);
                 commands.AddRange(FromSettings(settings.Data, basePath));
             }
             else if (instrument != null)
