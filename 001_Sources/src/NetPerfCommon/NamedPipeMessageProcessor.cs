@@ -30,15 +30,13 @@ namespace NetPerf
 
 		public InstrumentationMethodDataMapping InstrumentDataForMethod(int moduleId, int methodId)
 		{
-			var temp1 = KnownInstances().Values;
-
-			var temp2 = from known in temp1
+			var instancesWithModule = from known in KnownInstances().Values
 						from assem in known.assemblies
 						from module in assem.modules
 						where module.id == moduleId
 						select known;
 
-			var toLookup = temp2.FirstOrDefault();
+			var toLookup = instancesWithModule.FirstOrDefault();
 
 			if (toLookup != null)
 			{
