@@ -89,11 +89,11 @@ namespace NetPerf
                         hash = algo.ComputeHash(stream);
                     }
 
-                    int aid = factory.RegisterAssembly(assemDef.Name.FullName, hash, algo);
+                    int assemblyId = factory.RegisterAssembly(assemDef.Name.FullName, hash, algo);
                     foreach (var module in assemDef.Modules)
-                        InstrumentModule(module, aid, factory);
+                        InstrumentModule(module, assemblyId, factory);
 
-                    CreateTypeForMetadata(factory, assemDef, aid);
+                    CreateTypeForMetadata(factory, assemDef, assemblyId);
 
                     var writerParameters = GetAssemblyWriterParams(assemblySymbols, keyFile);
                     assemDef.Write(assembly.FullPath, writerParameters);
@@ -112,29 +112,28 @@ namespace NetPerf
             var type = mainModule.Types.FirstOrDefault(item => item.Namespace == MetaDataModule && item.Name == MetaDataType);
             
             TypeReference strRef = mainModule.Import(typeof(string));
-            TypeReference intRef = mainModule.Import(typeof(int));
 
-            FieldDefinition prop = new FieldDefinition("InstrumentationData", FieldAttributes.Public | FieldAttributes.Static | FieldAttributes.Literal | FieldAttributes.HasDefault, strRef);
+            FieldDefinition field = new FieldDefinition("InstrumentationData", FieldAttributes.Public | FieldAttributes.Static | FieldAttributes.Literal | FieldAttributes.HasDefault, strRef);
 
-            type.Fields.Add(prop);
+            type.Fields.Add(field);
 
             ErrorTuple err;
             var data = factory.GetMetadataForAssembly(assemblyId, out err);
 
-            prop.Constant = data;
+            field.Constant = data;
         }
 
         private static ReaderParameters GetAssemblyReaderParams(FilePath assemblySymbols)
         {
-            var instrumentSeqPts = (assemblySymbols != null);
+            var hasSymbols = (assemblySymbols != null);
 
             var readerParameters = new ReaderParameters(ReadingMode.Deferred)
             {
                 AssemblyResolver = new DefaultAssemblyResolver(),
                 InMemory = true,
-                ReadSymbols = instrumentSeqPts,
+                ReadSymbols = hasSymbols,
                 SymbolStream = (assemblySymbols != null) ? new MemoryStream(File.ReadAllBytes(assemblySymbols.FullPath)) : null,
-                SymbolReaderProvider = instrumentSeqPts ? new PdbReaderProvider() : null,
+                SymbolReaderProvider = hasSymbols ? new PdbReaderProvider() : null,
             };
 
             return readerParameters;
@@ -142,22 +141,22 @@ namespace NetPerf
 
         private static WriterParameters GetAssemblyWriterParams(FilePath assemblySymbols, FilePath keyFile)
         {
-            var instrumentSeqPts = (assemblySymbols != null);
-            var assemblyReaderParameters = new WriterParameters
+            var hasSymbols = (assemblySymbols != null);
+            var writerParameters = new WriterParameters
             {
-                WriteSymbols = instrumentSeqPts,
-                SymbolWriterProvider = instrumentSeqPts ? new PdbWriterProvider() : null,
+                WriteSymbols = hasSymbols,
+                SymbolWriterProvider = hasSymbols ? new PdbWriterProvider() : null,
             };
 
             if (keyFile != null)
             {
-                using (var kfs = File.Open(keyFile.FullPath, FileMode.Open, FileAccess.Read, FileShare.Read))
+                using (var keyFileStream = File.Open(keyFile.FullPath, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
-                    assemblyReaderParameters.StrongNameKeyPair = new System.Reflection.StrongNameKeyPair(kfs);
+                    writerParameters.StrongNameKeyPair = new System.Reflection.StrongNameKeyPair(keyFileStream);
                 }
             }
 
-            return assemblyReaderParameters;
+            return writerParameters;
         }
 
         #endregion
@@ -197,13 +196,13 @@ namespace NetPerf
                 Contract.Ensures(ExitMethodRef != null);
                 Contract.Ensures(PointHit != null);
 
-                System.Reflection.BindingFlags publicStatic = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+                System.Reflection.BindingFlags allBindings = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
                 
                 IntTypeRef = module.Import(typeof(int));
                 MessagingRef = module.Import(typeof(Messaging));
                 EnterGenericMethodRef = module.Import(typeof(Messaging).GetMethod("EnterGenericMethod"));
                 ExitGenericMethodRef = module.Import(typeof(Messaging).GetMethod("ExitGenericMethod"));
-                GetTypeFromHandleRef = module.Import(typeof(Type).GetMethod("GetTypeFromHandle", publicStatic));
+                GetTypeFromHandleRef = module.Import(typeof(Type).GetMethod("GetTypeFromHandle", allBindings));
                 Type_get_FullNameRef = module.Import(typeof(Type).GetProperty("FullName").GetGetMethod());
                 StringArrayTypeRef = module.Import(typeof(string[]));
                 StringTypeRef = module.Import(typeof(string));
@@ -269,9 +268,9 @@ namespace NetPerf
             if (ShouldInstrumentType(type, factory))
             {
                 var customAttrs = type.CustomAttributes.Select(ca => ca.AttributeType.FullName).ToArray();
-                var gnrParams = type.GenericParameters.Select(ga => ga.FullName).ToArray();
+                var genericParams = type.GenericParameters.Select(ga => ga.FullName).ToArray();
 
-                var typeId = factory.RegisterType(moduleId, type.FullName, customAttrs, gnrParams);
+                var typeId = factory.RegisterType(moduleId, type.FullName, customAttrs, genericParams);
 
                 foreach (var method in FilterMethods(type.Methods))
                     InstrumentMethod(method, typeId, moduleId, assemblyId, factory, imports);
@@ -322,8 +321,7 @@ namespace NetPerf
         private static IEnumerable<PropertyDefinition> FilterProperties(Collection<PropertyDefinition> collection)
         {
             return collection.Where(item =>
-                ((item.GetMethod != null && item.GetMethod.HasBody) || (item.SetMethod != null && item.SetMethod.HasBody) || (item.OtherMethods != null && item.OtherMethods.Any(om => om.HasBody))) ? true
-                : false);
+                ((item.GetMethod != null && item.GetMethod.HasBody) || (item.SetMethod != null && item.SetMethod.HasBody) || (item.OtherMethods != null && item.OtherMethods.Any(om => om.HasBody))));
         }
 
         private static void InstrumentProperty(PropertyDefinition property, int typeId, int moduleId, int assemblyId, IInstrumentFactory factory, MessagingImports imports)
@@ -360,16 +358,16 @@ namespace NetPerf
 
                 var attrs = method.CustomAttributes.Select(ca => ca.AttributeType.FullName).ToArray();
 
-                var seqPts = method.Body.Instructions
+                var sourceFileIds = method.Body.Instructions
                     .Where(i => method.DebugInformation.GetSequencePoint(i) != null)
                     .Select(i => method.DebugInformation.GetSequencePoint(i).Document)
                     .Select(doc => factory.RegisterSourceFile(moduleId, doc.Url, doc.Hash, doc.HashAlgorithm.ToString(), doc.Language.ToString()))
                     .Distinct()
                     .ToArray();
 
-                var gnrcs = method.GenericParameters.Select(ga => ga.FullName).ToArray();
+                var genericParams = method.GenericParameters.Select(ga => ga.FullName).ToArray();
 
-                var methodId = factory.RegisterMethod(typeId, method.FullName, method.Body.RawBytes, attrs, seqPts, gnrcs);
+                var methodId = factory.RegisterMethod(typeId, method.FullName, method.Body.RawBytes, attrs, sourceFileIds, genericParams);
 
                 InsertInstrumentationCallbacks(methodId, moduleId, assemblyId, method.Body, imports, factory);
 
@@ -443,8 +441,8 @@ namespace NetPerf
             var instructions = body.Instructions.ToArray();
             var proc = body.GetILProcessor();
             var method = body.Method;
-            var classgnrc = method.DeclaringType.HasGenericParameters;
-            var methodgnrc = method.HasGenericParameters;
+            var classIsGeneric = method.DeclaringType.HasGenericParameters;
+            var methodIsGeneric = method.HasGenericParameters;
             
             // Insert method entrance events
             if(controller.WantsMethodEnterMessages)
@@ -478,9 +476,9 @@ namespace NetPerf
                     
                     proc.InsertBefore(current, proc.Create(OpCodes.Ldc_I4, methodId));
 
-                    if(methodgnrc || classgnrc)
+                    if(methodIsGeneric || classIsGeneric)
                     {
-                        InsertGenericMethodEnterExitCode(current, body, imports, method, proc, classgnrc, methodgnrc);
+                        InsertGenericMethodEnterExitCode(current, body, imports, method, proc, classIsGeneric, methodIsGeneric);
                         proc.InsertBefore(current, proc.Create(OpCodes.Call, imports.ExitGenericMethodRef));
                     }
                     else
@@ -539,17 +537,17 @@ namespace NetPerf
         {
             var method = body.Method;
             var proc = body.GetILProcessor();
-            var classgnrc = method.DeclaringType.HasGenericParameters;
-            var methodgnrc = method.HasGenericParameters;
+            var classIsGeneric = method.DeclaringType.HasGenericParameters;
+            var methodIsGeneric = method.HasGenericParameters;
 
             proc.InsertBefore(firstInstr, proc.Create(OpCodes.Ldsfld, imports.ModuleMethodIdFieldRef));
             proc.InsertBefore(firstInstr, proc.Create(OpCodes.Ldc_I4, methodId));
 
-            if(methodgnrc || classgnrc)
+            if(methodIsGeneric || classIsGeneric)
             {
                 if(body.MaxStackSize < 6)
                     body.MaxStackSize = 6; //We need an extra for the array addresses
-                InsertGenericMethodEnterExitCode(firstInstr, body, imports, method, proc, classgnrc, methodgnrc);
+                InsertGenericMethodEnterExitCode(firstInstr, body, imports, method, proc, classIsGeneric, methodIsGeneric);
                 proc.InsertBefore(firstInstr, proc.Create(OpCodes.Call, imports.EnterGenericMethodRef));
             }
             else
