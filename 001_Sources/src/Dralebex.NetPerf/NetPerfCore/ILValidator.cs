@@ -149,8 +149,8 @@ namespace NetPerf
         private static VerifyResult VerifyEndFilter(MethodBody body)
         {
             var errorMessages = new List<string>();
-            var rethrowInstructions = from i in body.Instructions where i.OpCode == OpCodes.Endfilter select i;
-            foreach (var instr in rethrowInstructions)
+            var endfilterInstructions = from i in body.Instructions where i.OpCode == OpCodes.Endfilter select i;
+            foreach (var instr in endfilterInstructions)
             {
                 IEnumerable<ExceptionHandler> encl = from handler in body.ExceptionHandlers 
                     where handler.HandlerType == ExceptionHandlerType.Filter && IsInstructionBetween(instr, handler.FilterStart, handler.FilterEnd)
@@ -610,27 +610,21 @@ namespace NetPerf
             var errorMessages = new List<string>();
             
             // Get a list of all NOfallthru instructions from try catch and handler
-            Func<ExceptionHandler, IEnumerable<Instruction>> instrs2Tries = eh =>
+            Func<ExceptionHandler, IEnumerable<Instruction>> filterAndHandlerStarts = eh =>
                                                                      new[]
                                                                      {
                                                                          eh.FilterStart,
                                                                          eh.HandlerStart
                                                                      };
-            var notFallThroughInNormalBlocks = body.ExceptionHandlers.SelectMany(instrs2Tries).Where (i => i != null).Where (i => i.Previous == null);
+            var notFallThroughInNormalBlocks = body.ExceptionHandlers.SelectMany(filterAndHandlerStarts).Where (i => i != null).Where (i => i.Previous == null);
             foreach (var instr in notFallThroughInNormalBlocks)
             {
                 errorMessages.Add("A handler or filter is at the beginning of the method.");
             }
             
-            Func<ExceptionHandler, IEnumerable<Instruction>> instrs2 = eh =>
-                                                                     new[]
-                                                                     {
-                                                                         eh.FilterStart,
-                                                                         eh.HandlerStart
-                                                                     };
             Func<Instruction, bool> isNotTriviallyMeaninglessFilterOrHandler = instr => instr != null && instr.Previous != null;
             Func<Instruction, bool> fallsThrough = instr => InstrsThatDontFallThrough.All(noFall => instr.Previous.OpCode != noFall);
-            var fallThroughInNonMeaningfulBlocks = body.ExceptionHandlers.SelectMany(instrs2)
+            var fallThroughInNonMeaningfulBlocks = body.ExceptionHandlers.SelectMany(filterAndHandlerStarts)
                     .Where(isNotTriviallyMeaninglessFilterOrHandler)
                     .Where(fallsThrough);
             foreach (var instr in fallThroughInNonMeaningfulBlocks)
@@ -638,14 +632,14 @@ namespace NetPerf
                 errorMessages.Add(string.Format("The filter or handler that begins at [{0:X4}] is incorrectly preceeded by an instruction that could let control flow fall through.", instr.Offset));
             }
 
-            Func<ExceptionHandler, IEnumerable<Instruction>> instrs3Tries = eh =>
+            Func<ExceptionHandler, IEnumerable<Instruction>> regionEnds = eh =>
                                                                      new[]
                                                                      {
                                                                          eh.TryEnd,
                                                                          eh.FilterEnd,
                                                                          eh.HandlerEnd
                                                                      };
-            var notFallThroughInNormalEndsBlocks = body.ExceptionHandlers.SelectMany(instrs3Tries).Where(i => i != null);
+            var notFallThroughInNormalEndsBlocks = body.ExceptionHandlers.SelectMany(regionEnds).Where(i => i != null);
             Func<Instruction, bool> instrPrevFallsThrough = instr => !InstrsThatDontFallThrough.Contains(instr.Previous.OpCode);
             foreach (var instr in notFallThroughInNormalEndsBlocks.Where(instrPrevFallsThrough))
             {
