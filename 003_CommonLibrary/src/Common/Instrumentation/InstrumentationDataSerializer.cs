@@ -311,10 +311,10 @@ namespace NetPerf.Common.Instrumentation {
 						id:                 UniqueIdGenerator.NextId(typeof(EventRecord)),
 						typeId:             typeId,
 						signature:          (string)bag["signature"],
-						addMethod:          bag.ContainsKey("add") ? ((string)bag["add"]).ParseStorageString() : (int?)null,
-						removeMethod:       bag.ContainsKey("remove") ? ((string)bag["remove"]).ParseStorageString() : (int?)null,
-						fireMethod:         bag.ContainsKey("fire") ? ((string)bag["fire"]).ParseStorageString() : (int?)null,
-						otherMethods:       others
+						addMethodId:        bag.ContainsKey("add") ? ((string)bag["add"]).ParseStorageString() : (int?)null,
+						removeMethodId:     bag.ContainsKey("remove") ? ((string)bag["remove"]).ParseStorageString() : (int?)null,
+						fireMethodId:       bag.ContainsKey("fire") ? ((string)bag["fire"]).ParseStorageString() : (int?)null,
+						otherMethodIds:     others
 					);
 				},
 				(rdr, elementName, evntRec)=> {

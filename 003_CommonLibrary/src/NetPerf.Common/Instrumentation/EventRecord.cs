@@ -23,16 +23,16 @@ namespace NetPerf.Common.Instrumentation
             get { Contract.Ensures(Contract.Result<int?>() == null || Contract.Result<int?>() > 0); return _removeMethodId; }
         }
 
-        public EventRecord(int id, int typeId, string signature, int? addMethod, int? removeMethod, int? fireMethod = null, int[] otherMethods = null, string[] customAttributes = null) : base(id, typeId, signature, customAttributes, otherMethods)
+        public EventRecord(int id, int typeId, string signature, int? addMethodId, int? removeMethodId, int? fireMethodId = null, int[] otherMethodIds = null, string[] customAttributes = null) : base(id, typeId, signature, customAttributes, otherMethodIds)
         {
             Contract.Requires(id > 0);
             Contract.Requires(typeId > 0);
             Contract.Requires(!string.IsNullOrEmpty(signature));
-            Contract.Requires(addMethod == null && removeMethod == null ||
-                (addMethod > 0 && removeMethod > 0));
-            _addMethodId = addMethod;
-            _removeMethodId = removeMethod;
-            _fireMethodId = fireMethod;
+            Contract.Requires(addMethodId == null && removeMethodId == null ||
+                (addMethodId > 0 && removeMethodId > 0));
+            _addMethodId = addMethodId;
+            _removeMethodId = removeMethodId;
+            _fireMethodId = fireMethodId;
         }
     }
 
