@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Diagnostics.Contracts;
 using System.Linq;
-using NetPerf.Common.Instrumentation;
 
 namespace NetPerf.Common.Instrumentation
 {

@@ -1,5 +1,4 @@
 namespace NetPerf.Common.Instrumentation {
-    using NetPerf.Common.Instrumentation;
     using System.Diagnostics.Contracts;
     using System.Diagnostics;
     
