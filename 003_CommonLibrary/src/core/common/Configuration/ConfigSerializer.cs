@@ -268,9 +268,9 @@ namespace NetPerf.Common.Configuration
             {
                 if (reader.LocalName == listItemName)
                 {
-                    var nobj = DeserializeItem(reader, elementType, reader.LocalName);
+                    var listItem = DeserializeItem(reader, elementType, reader.LocalName);
 
-                    lst.Add(nobj);
+                    lst.Add(listItem);
                 }
                 else
                 {
@@ -375,7 +375,7 @@ namespace NetPerf.Common.Configuration
             var properties = GetPropertyInfo(itemType);
 
             var attributes = properties.Where(prop => prop.IsAttribute).ToList();
-            var constructorParams = properties.Where(prop => !prop.IsAttribute).ToList();
+            var elements = properties.Where(prop => !prop.IsAttribute).ToList();
 
             if (attributes.Any(attr => attr.Info.PropertyType == typeof(object)))
             {
@@ -387,25 +387,25 @@ namespace NetPerf.Common.Configuration
                 throw new InvalidOperationException("Cannot deserialize attributes that are not of a built-in type.");
             }
 
-            if (constructorParams.Any(pi => pi.Info.PropertyType == typeof(object)))
+            if (elements.Any(pi => pi.Info.PropertyType == typeof(object)))
             {
                 throw new InvalidOperationException("Cannot deserialize child elements of type 'object'.");
             }
 
             while (reader.MoveToNextAttribute())
             {
-                var currents = attributes
+                var current = attributes
                     .Where(attr => attr.XmlName == reader.LocalName)
                     .FirstOrDefault();
 
-                if (currents != null)
+                if (current != null)
                 {
-                    var obj = DeserializeBuiltInType(reader, currents.Info.PropertyType, currents.XmlName, true);
+                    var obj = DeserializeBuiltInType(reader, current.Info.PropertyType, current.XmlName, true);
 
                     if (isBagging)
-                        bag[currents.Info.Name] = obj;
+                        bag[current.Info.Name] = obj;
                     else
-                        currents.Info.SetValue(result, obj, null);
+                        current.Info.SetValue(result, obj, null);
                 }
             } // while (reader.MoveToNextAttribute)
 
@@ -421,7 +421,7 @@ namespace NetPerf.Common.Configuration
 
             while (reader.IsWithinElement(elementName))
             {
-                var current = constructorParams.Where(elem => elem.XmlName == reader.LocalName).FirstOrDefault();
+                var current = elements.Where(elem => elem.XmlName == reader.LocalName).FirstOrDefault();
 
                 if (current != null)
                 {
@@ -681,11 +681,11 @@ namespace NetPerf.Common.Configuration
                     String.Format("Unhandled type: '{0}'. Must be one of the built-in types.", nType.FullName));
             }
 
-            var a = asAttribute
+            var write = asAttribute
                     ? new Action<string, string>((name, value) => writer.WriteAttributeString(name, value))
                     : new Action<string, string>((name, value) => writer.WriteElementString(name, value));
 
-            a(elementName, ((IConvertible)elementValue).ToString(CultureInfo.InvariantCulture));
+            write(elementName, ((IConvertible)elementValue).ToString(CultureInfo.InvariantCulture));
         }
 
         private static void WriteGenericList(XmlWriter writer, object value, string listName, string listItemName)
