@@ -24,15 +24,15 @@ namespace System.Collections.Generic
                 .Where(m => m != null)
                 .ToArray();
 
-            bool hasitemsThatShouldNotBeAdded = localItemsToAdd.Any(f => !shouldBeAdded(f));
-            if (hasitemsThatShouldNotBeAdded)
+            bool hasItemsThatShouldNotBeAdded = localItemsToAdd.Any(f => !shouldBeAdded(f));
+            if (hasItemsThatShouldNotBeAdded)
                 throw new InvalidOperationException();
 
             //-------------------------------------
             // Bail out if the list has other content already or contains duplicates
 
-            bool existingDataAlreadyContainsTheFirstOfItemsToAdd = source.Values.ContainsAny(localItemsToAdd, equalityComparer) || localItemsToAdd.ContainsDuplicates(equalityComparer);
-            if (existingDataAlreadyContainsTheFirstOfItemsToAdd)
+            bool hasExistingOrDuplicateItems = source.Values.ContainsAny(localItemsToAdd, equalityComparer) || localItemsToAdd.ContainsDuplicates(equalityComparer);
+            if (hasExistingOrDuplicateItems)
                 throw new InvalidOperationException();
 
             //-------------------------------------
@@ -40,7 +40,7 @@ namespace System.Collections.Generic
 
             foreach (var item in localItemsToAdd)
             {
-                source.AtomicAdd(keySelector(item), () => item, sf => sf);
+                source.AtomicAdd(keySelector(item), () => item, value => value);
             }
         }
 
