@@ -11,7 +11,7 @@ namespace NetPerf.Common.Instrumentation
 
         int RegisterAssembly(string assemblyIdentity, string preInstrumentedHash, HashAlgorithm preInstrumentedHashAlgorithm);
 
-        int RegisterModule(int assemblyid, string moduleName);
+        int RegisterModule(int assemblyId, string moduleName);
 
         int RegisterType(int moduleId, string signature, string[] customAttributes = null, string[] genericArguments = null);
 

@@ -92,13 +92,13 @@ namespace NetPerf.Common.Instrumentation
                                where m.Id == methodId
                                select m).Single().SourceFileIds;
 
-            var sourceFileKey = (from apair in _assemblies
+            var sourceFile = (from apair in _assemblies
                                  from m in apair.Value.Modules
                                  from file in m.SourceFiles
                                  where possibleIds.Contains(file.Id) && file.Signature == uri
                                  select file).SingleOrDefault();
 
-            return sourceFileKey != null ? sourceFileKey.Id : -1;
+            return sourceFile != null ? sourceFile.Id : -1;
         }
 
         public int RegisterAssembly(string assemblyIdentity, string preInstrumentedHash, HashAlgorithm preInstrumentedHashAlgorithm)
@@ -119,15 +119,15 @@ namespace NetPerf.Common.Instrumentation
             return value;
         }
 
-        public int RegisterModule(int assemblyid, string moduleName)
+        public int RegisterModule(int assemblyId, string moduleName)
         {
-            Contract.Requires(!(assemblyid == 0));
+            Contract.Requires(!(assemblyId == 0));
             Contract.Requires(!String.IsNullOrEmpty(moduleName));
             Contract.Ensures(Contract.Result<int>() > 0);
 
 
             var assemblyRecord = (from pair in _assemblies
-                                  where pair.Value.Id == assemblyid
+                                  where pair.Value.Id == assemblyId
                                   select pair.Value).Single();
 
             var value = assemblyRecord.AddModule(moduleName).Id;
@@ -142,9 +142,9 @@ namespace NetPerf.Common.Instrumentation
             Contract.Ensures(Contract.Result<int>() > 0);
 
             var moduleRecord = (from apair in _assemblies
-                                from mpair in apair.Value.Modules
-                            where mpair.Id == moduleId
-                            select mpair).Single();
+                                from module in apair.Value.Modules
+                            where module.Id == moduleId
+                            select module).Single();
 
             var value = moduleRecord.AddType(signature, customAttributes, genericArguments).Id;
 
@@ -167,9 +167,9 @@ namespace NetPerf.Common.Instrumentation
 
 
             var tRecord = (from apair in _assemblies
-                                    from mpair in
+                                    from module in
                                         apair.Value.Modules
-                                    from t in mpair.Types
+                                    from t in module.Types
                                     where t.Id == typeId
                                     select t).Single();
 
@@ -191,9 +191,9 @@ namespace NetPerf.Common.Instrumentation
             Contract.Ensures(Contract.Result<int>() > 0);
 
             var tRecord = (from apair in _assemblies
-                                    from mpair in
+                                    from module in
                                         apair.Value.Modules
-                                    from t in mpair.Types
+                                    from t in module.Types
                                     where t.Id == typeId
                                     select t).Single();
 
@@ -219,8 +219,8 @@ namespace NetPerf.Common.Instrumentation
 
 
             var mRecord = (from apair in _assemblies
-                                from mpair in apair.Value.Modules
-                                from t in mpair.Types
+                                from module in apair.Value.Modules
+                                from t in module.Types
                                 from m in t.Methods
                                 where m.Id == methodId
                                 select m).Single();
@@ -238,9 +238,9 @@ namespace NetPerf.Common.Instrumentation
             Contract.Ensures(Contract.Result<int>() > 0);
 
             var tRecord = (from apair in _assemblies
-                                    from mpair in
+                                    from module in
                                         apair.Value.Modules
-                                    from t in mpair.Types
+                                    from t in module.Types
                                     where t.Id == typeId
                                     select t).Single();
 
@@ -256,9 +256,9 @@ namespace NetPerf.Common.Instrumentation
             Contract.Ensures(Contract.Result<int>() > 0);
 
             var moduleRecord = (from apair in _assemblies
-                                from mpair in apair.Value.Modules
-                                where mpair.Id == moduleId
-                                select mpair).Single();
+                                from module in apair.Value.Modules
+                                where module.Id == moduleId
+                                select module).Single();
 
             var value = moduleRecord.AddSourceFile(uri, Utility.ToHexString(hash), hashAlgorithm, sourceLanguage).Id;
 
