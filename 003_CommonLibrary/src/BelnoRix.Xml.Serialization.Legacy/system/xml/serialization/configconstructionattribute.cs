@@ -14,13 +14,13 @@ namespace System.Xml.Serialization
         /// <summary>
         /// Initializes a new instance of the <see cref="ConstructWithFactoryAttribute" /> class.
         /// </summary>
-        /// <param name="factoryMethodMame">The name of the static factory method.</param>
+        /// <param name="factoryMethodName">The name of the static factory method.</param>
         /// <param name="methodArguments">A string with arguments to be passed to the factory method.</param>
-        public ConstructWithFactoryAttribute(string factoryMethodMame, string methodArguments = null)
+        public ConstructWithFactoryAttribute(string factoryMethodName, string methodArguments = null)
         {
-            Contract.Requires(!string.IsNullOrEmpty(factoryMethodMame));
+            Contract.Requires(!string.IsNullOrEmpty(factoryMethodName));
 
-            this.MethodName = factoryMethodMame;
+            this.MethodName = factoryMethodName;
             this.MethodArguments = methodArguments;
         }
 
