@@ -515,8 +515,8 @@ namespace NetPerf.Common.Instrumentation {
 		/// </exception>
 		public static ErrorTuple WriteAsString(out string value, IInstrumentationData data) {
 			Contract.Requires(data != null);
-			var tempVal = string.Empty;
-			var rz = ExceptionHelper.WrapFileOperation(()=> {
+			var xml = string.Empty;
+			var error = ExceptionHelper.WrapFileOperation(()=> {
 				var settings = new XmlWriterSettings {
 					CloseOutput=        false,
 					Indent=             false,
@@ -533,13 +533,13 @@ namespace NetPerf.Common.Instrumentation {
 					// read the memory stream data back out to the string
 					destStream.Position= 0;
 					using(var reader = new StreamReader(destStream)) {
-						tempVal = reader.ReadToEnd();
+						xml = reader.ReadToEnd();
 					}
 				}
 			});
-			value = tempVal;
+			value = xml;
 
-			return rz;
+			return error;
 		}
 
 		/// <summary>
