@@ -29,7 +29,7 @@ namespace NetPerf.Common.Configuration {
           IgnoreWhitespace = true
         };
 
-        using(XmlReader reader = XmlReader.Create((string)fromFile, settings)) {
+        using(XmlReader reader = XmlReader.Create(fromFile, settings)) {
           reader.MoveToContent();
           return Read(reader);
         }
@@ -73,7 +73,7 @@ namespace NetPerf.Common.Configuration {
 
         case "workingFolder":
           string workingFolderPath = r.ReadElementString();
-          data.WorkingFolder = (string)FilePath.Parse(workingFolderPath);
+          data.WorkingFolder = FilePath.Parse(workingFolderPath);
           break;
 
         default:
@@ -105,11 +105,11 @@ namespace NetPerf.Common.Configuration {
           OmitXmlDeclaration = false,
           CheckCharacters = true
         };
-        if(!Directory.Exists((string)toFile.ParentDirectory)) {
-          Directory.CreateDirectory((string)toFile.ParentDirectory);
+        if(!Directory.Exists(toFile.ParentDirectory)) {
+          Directory.CreateDirectory(toFile.ParentDirectory);
         }
 
-        using(XmlWriter writer = XmlWriter.Create((string)toFile, writerSettings)) {
+        using(XmlWriter writer = XmlWriter.Create(toFile, writerSettings)) {
           Write(writer, settings);
         }
       });

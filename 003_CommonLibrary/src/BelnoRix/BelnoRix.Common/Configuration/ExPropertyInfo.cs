@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics.Contracts;
 using System.Linq;
 using System.Reflection;
@@ -47,7 +46,7 @@ namespace NetPerf.Common.Configuration
         {
             Contract.Requires(info != null);
 
-            Contract.ForAll((IEnumerable<object>)info.GetCustomAttributes(false),
+            Contract.ForAll(info.GetCustomAttributes(false),
                             attr => !(attr is XmlIgnoreAttribute));
 
             this._info = info;

@@ -92,7 +92,7 @@ namespace System.Xml
             reader.ReadStartElement();
             while(reader.IsWithinElement(elementName))
             {
-                var item = (T)listItemReader(reader);
+                var item = listItemReader(reader);
                 items.Add(item);
             }
             if(!reader.EOF)
