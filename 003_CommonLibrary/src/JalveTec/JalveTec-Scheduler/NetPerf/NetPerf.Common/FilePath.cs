@@ -22,8 +22,7 @@ namespace NetPerf.Common
         {
             get
             {
-                var result = Path.GetExtension(FileName) ?? String.Empty;
-                return result;
+                return Path.GetExtension(FileName) ?? String.Empty;
             }
         }
         public string FileName
@@ -31,8 +30,7 @@ namespace NetPerf.Common
             get
             {
                 Contract.Ensures(!String.IsNullOrEmpty(Contract.Result<string>()));
-                var result = _filename;
-                return result;
+                return _filename;
             }
             private set
             {
@@ -44,8 +42,7 @@ namespace NetPerf.Common
         {
             get
             {
-                var result = Path.GetFileNameWithoutExtension(FileName) ?? String.Empty;
-                return result;
+                return Path.GetFileNameWithoutExtension(FileName) ?? String.Empty;
             }
         }
         [XmlElement]
@@ -54,8 +51,7 @@ namespace NetPerf.Common
             get
             {
                 Contract.Ensures(!String.IsNullOrEmpty(Contract.Result<string>()));
-                var result = _fullPath;
-                return result;
+                return _fullPath;
             }
             private set
             {
@@ -67,16 +63,14 @@ namespace NetPerf.Common
         {
             get
             {
-                var result = ParentDirectory.IsAbsolute;
-                return result;
+                return ParentDirectory.IsAbsolute;
             }
         }
         public bool IsRelative
         {
             get
             {
-                var result = ParentDirectory.IsRelative;
-                return result;
+                return ParentDirectory.IsRelative;
             }
         }
         public DirectoryPath ParentDirectory
@@ -84,8 +78,7 @@ namespace NetPerf.Common
             get
             {
                 Contract.Ensures(Contract.Result<DirectoryPath>() != null);
-                var result = _parentDir;
-                return result;
+                return _parentDir;
             }
             private set
             {
@@ -100,23 +93,17 @@ namespace NetPerf.Common
             Contract.Requires(!String.IsNullOrEmpty(item.FullPath));
             Contract.Ensures(!String.IsNullOrEmpty(Contract.Result<string>()));
 
-            var result = item.FullPath;
-
-            return result;
+            return item.FullPath;
         }
         public static bool operator ==(FilePath left, FilePath right)
         {
-            var result = (ReferenceEquals(left, null) && ReferenceEquals(right, null)) ||
-                         (!ReferenceEquals(left, null) ? left.Equals(right) : right.Equals(left));
-
-            return result;
+            return (ReferenceEquals(left, null) && ReferenceEquals(right, null)) ||
+                   (!ReferenceEquals(left, null) ? left.Equals(right) : right.Equals(left));
         }
         public static bool operator !=(FilePath left, FilePath right)
         {
-            var result = !((ReferenceEquals(left, null) && ReferenceEquals(right, null)) ||
-                           (ReferenceEquals(left, null) ? right.Equals(left) : left.Equals(right)));
-
-            return result;
+            return !((ReferenceEquals(left, null) && ReferenceEquals(right, null)) ||
+                     (ReferenceEquals(left, null) ? right.Equals(left) : left.Equals(right)));
         }
 
         public FilePath ChangeExtension(string newExtension)
@@ -125,9 +112,8 @@ namespace NetPerf.Common
             Contract.Ensures(Contract.Result<FilePath>() != null);
             Contract.Ensures(!ReferenceEquals(this, Contract.Result<FilePath>()));
 
-            var result = new FilePath(fileName: Path.ChangeExtension(FileName, newExtension), 
-                                      parentDir: ParentDirectory.Clone());
-            return result;
+            return new FilePath(fileName: Path.ChangeExtension(FileName, newExtension), 
+                                parentDir: ParentDirectory.Clone());
         }
         public FilePath ChangeFileNameWithoutExtension(string newFileName)
         {
@@ -136,9 +122,8 @@ namespace NetPerf.Common
             Contract.Ensures(!ReferenceEquals(this, Contract.Result<FilePath>()));
 
             var extension = Extension;
-            var result = new FilePath(newFileName + extension, 
-                                      ParentDirectory.Clone());
-            return result;
+            return new FilePath(newFileName + extension, 
+                                ParentDirectory.Clone());
         }
         public FilePath ChangeParentDirectory(DirectoryPath newParentDirectory)
         {
@@ -146,18 +131,16 @@ namespace NetPerf.Common
             Contract.Ensures(Contract.Result<FilePath>() != null);
             Contract.Ensures(!ReferenceEquals(this, Contract.Result<FilePath>()));
 
-            var result = new FilePath(fileName: FileName, 
-                                      parentDir: newParentDirectory);
-            return result;
+            return new FilePath(fileName: FileName, 
+                                parentDir: newParentDirectory);
         }
         public FilePath Clone()
         {
             Contract.Ensures(Contract.Result<FilePath>() != null);
             Contract.Ensures(!ReferenceEquals(this, Contract.Result<FilePath>()));
 
-            var result = new FilePath(fileName: FileName, 
-                                      parentDir: ParentDirectory.Clone());
-            return result;
+            return new FilePath(fileName: FileName, 
+                                parentDir: ParentDirectory.Clone());
         }
         object ICloneable.Clone()
         {
@@ -165,22 +148,18 @@ namespace NetPerf.Common
             Contract.Ensures(!ReferenceEquals(this, Contract.Result<object>()));
             Contract.Ensures(Contract.Result<object>() != null);
 
-            var result = Clone();
-            return result;
+            return Clone();
         }
         public override bool Equals(object obj)
         {
-            var result = obj is FilePath ? Equals((FilePath)obj) : false;
-            return result;
+            return obj is FilePath ? Equals((FilePath)obj) : false;
         }
         public bool Equals(FilePath other)
         {
-            var result = (other == null) ? false :
-                         (ReferenceEquals(this, other)) ? true :
-                          (FileName.IgnoreCaseEq(other.FileName)) ? ParentDirectory.Equals(other.ParentDirectory) :
-                             false;
-
-            return result;
+            return (other == null) ? false :
+                   (ReferenceEquals(this, other)) ? true :
+                    (FileName.IgnoreCaseEq(other.FileName)) ? ParentDirectory.Equals(other.ParentDirectory) :
+                       false;
         }
         FilePath(string fileName, DirectoryPath parentDir)
         {
@@ -197,8 +176,7 @@ namespace NetPerf.Common
         }
         public override int GetHashCode()
         {
-            var result = StringComparer.OrdinalIgnoreCase.GetHashCode(FileName) ^ ParentDirectory.GetHashCode();
-            return result;
+            return StringComparer.OrdinalIgnoreCase.GetHashCode(FileName) ^ ParentDirectory.GetHashCode();
         }
         public FilePath MakeRelativeTo(DirectoryPath newRootPath)
         {
@@ -206,9 +184,8 @@ namespace NetPerf.Common
             Contract.Ensures(Contract.Result<FilePath>() != null);
             Contract.Ensures(!ReferenceEquals(this, Contract.Result<FilePath>()));
 
-            var result = new FilePath(fileName: FileName, 
-                                      parentDir: ParentDirectory.MakeRelativeTo(newRootPath));
-            return result;
+            return new FilePath(fileName: FileName, 
+                                parentDir: ParentDirectory.MakeRelativeTo(newRootPath));
         }
         public static FilePath Parse(string initialFilePath)
         {
@@ -223,18 +200,15 @@ namespace NetPerf.Common
                                 ? DirectoryPath.LocalDirectory
                                 : DirectoryPath.Parse(parentDirName);
 
-            var result = new FilePath(fileName, parentDir);
-
-            return result;
+            return new FilePath(fileName, parentDir);
         }
         public FilePath ToAbsolutePath()
         {
             Contract.Ensures(Contract.Result<FilePath>() != null);
             Contract.Ensures(!ReferenceEquals(this, Contract.Result<FilePath>()));
 
-            var result = new FilePath(fileName: FileName, 
-                                      parentDir: ParentDirectory.ToAbsolutePath());
-            return result;
+            return new FilePath(fileName: FileName, 
+                                parentDir: ParentDirectory.ToAbsolutePath());
         }
         public FilePath ToAbsolutePath(DirectoryPath rootDirectory)
         {
@@ -242,17 +216,15 @@ namespace NetPerf.Common
             Contract.Ensures(Contract.Result<FilePath>() != null);
             Contract.Ensures(!ReferenceEquals(this, Contract.Result<FilePath>()));
 
-            var result = new FilePath(fileName: FileName, 
-                                      parentDir: ParentDirectory.ToAbsolutePath(rootDirectory));
-            return result;
+            return new FilePath(fileName: FileName, 
+                                parentDir: ParentDirectory.ToAbsolutePath(rootDirectory));
         }
         public override string ToString()
         {
             Contract.Ensures(!String.IsNullOrEmpty(Contract.Result<string>()));
             Contract.Ensures(Contract.Result<string>() != null);
 
-            var result = FullPath;
-            return result;
+            return FullPath;
         }
         public static ErrorTuple<FilePath> TryParse(string potentialFilePath)
         {
