@@ -77,8 +77,7 @@ namespace NetPerf.Common.Instrumentation {
             Contract.Ensures(Contract.Result<IPointRecord>() != null);
 
             var uniqueId = UniqueIdGenerator.NextId(typeof(IPointRecord));
-            var result = _points.AtomicAdd(uniqueId, () => new PointRecord(uniqueId, this.Id, sourceFileId, startLine, startColumn, endLine, endColumn), element => element);
-            return result;
+            return _points.AtomicAdd(uniqueId, () => new PointRecord(uniqueId, this.Id, sourceFileId, startLine, startColumn, endLine, endColumn), element => element);
         }
 
         public void LinkPoints(IEnumerable<IPointRecord> points) {

@@ -39,16 +39,14 @@ namespace NetPerf.Common.Instrumentation {
             Contract.Requires(!String.IsNullOrEmpty(uri));
             Contract.Ensures(Contract.Result<ISourceFileRecord>() != null);
 
-            var result = _sourceFiles.AtomicAdd(uri, () => new SourceFileRecord(UniqueIdGenerator.NextId(typeof(SourceFileRecord)), this.Id, uri, hash, hashAlgorithm, sourceLanguage), record => record);
-            return result;
+            return _sourceFiles.AtomicAdd(uri, () => new SourceFileRecord(UniqueIdGenerator.NextId(typeof(SourceFileRecord)), this.Id, uri, hash, hashAlgorithm, sourceLanguage), record => record);
         }
 
         public ITypeRecord AddType(string signature, string[] customAttributes = null, string[] genericArguments = null) {
             Contract.Requires(!string.IsNullOrEmpty(signature));
             Contract.Ensures(Contract.Result<ITypeRecord>() != null);
 
-            var result = _types.AtomicAdd(signature, () => new TypeRecord(UniqueIdGenerator.NextId(typeof(TypeRecord)), this.Id, signature, customAttributes, genericArguments), record => record);
-            return result;
+            return _types.AtomicAdd(signature, () => new TypeRecord(UniqueIdGenerator.NextId(typeof(TypeRecord)), this.Id, signature, customAttributes, genericArguments), record => record);
         }
 
         public void LinkSourceFiles(IEnumerable<ISourceFileRecord> sourceFiles) {

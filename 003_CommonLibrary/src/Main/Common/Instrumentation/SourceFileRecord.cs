@@ -24,8 +24,7 @@ namespace NetPerf.Common.Instrumentation
             get
             {
                 Contract.Ensures(Contract.Result<string>() != null);
-                string result = _hash;
-                return result;
+                return _hash;
             }
         }
 
@@ -34,8 +33,7 @@ namespace NetPerf.Common.Instrumentation
             get
             {
                 Contract.Ensures(Contract.Result<string>() != null);
-                string result = _hashAlgorithm;
-                return result;
+                return _hashAlgorithm;
             }
         }
 
@@ -44,8 +42,7 @@ namespace NetPerf.Common.Instrumentation
             get
             {
                 Contract.Ensures(Contract.Result<string>() != null);
-                string result = _sourceLanguage;
-                return result;
+                return _sourceLanguage;
             }
         }
 

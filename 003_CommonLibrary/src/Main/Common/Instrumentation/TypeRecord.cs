@@ -27,8 +27,7 @@ namespace NetPerf.Common.Instrumentation
             get
             {
                 Contract.Ensures(Contract.Result<ReadOnlyCollection<IEventRecord>>() != null);
-                var result = _events.Values.ToList().AsReadOnly();
-                return result;
+                return _events.Values.ToList().AsReadOnly();
             }
         }
 
@@ -37,8 +36,7 @@ namespace NetPerf.Common.Instrumentation
             get
             {
                 Contract.Ensures(Contract.Result<ReadOnlyCollection<IMethodRecord>>() != null);
-                var result = _methods.Values.ToList().AsReadOnly();
-                return result;
+                return _methods.Values.ToList().AsReadOnly();
             }
         }
 
@@ -47,8 +45,7 @@ namespace NetPerf.Common.Instrumentation
             get
             {
                 Contract.Ensures(Contract.Result<ReadOnlyCollection<IPropertyRecord>>() != null);
-                var result = _properties.Values.ToList().AsReadOnly();
-                return result;
+                return _properties.Values.ToList().AsReadOnly();
             }
         }
 
@@ -66,12 +63,10 @@ namespace NetPerf.Common.Instrumentation
             Contract.Requires((addMethodId == null && removeMethodId == null) || (addMethodId > 0 && removeMethodId > 0));
             Contract.Ensures(Contract.Result<IEventRecord>() != null);
 
-            var result = _events.AtomicAdd(
+            return _events.AtomicAdd(
                 signature, 
                 () => new EventRecord(UniqueIdGenerator.NextId(typeof(EventRecord)), Id, signature, addMethodId, removeMethodId, fireMethodId, otherMethodIds, customAttributes),
                 record => record);
-
-            return result;
         }
 
         public IMethodRecord AddMethod(string signature, string hash, HashAlgorithm hashAlgorithm, string[] customAttributes = null, int[] sourceFileIds = null, string[] genericArguments = null)
@@ -81,12 +76,10 @@ namespace NetPerf.Common.Instrumentation
             Contract.Requires(hashAlgorithm != null);
             Contract.Ensures(Contract.Result<IMethodRecord>() != null);
 
-            var result = _methods.AtomicAdd(
+            return _methods.AtomicAdd(
                 signature, 
                 () => new MethodRecord(UniqueIdGenerator.NextId(typeof(MethodRecord)), Id, signature, hash, hashAlgorithm, customAttributes, sourceFileIds, genericArguments),
                 record => record);
-
-            return result;
         }
 
         public IPropertyRecord AddProperty(string signature, int? getMethodId, int? setMethodId, int[] otherMethodIds = null, string[] customAttributes = null)
@@ -95,12 +88,10 @@ namespace NetPerf.Common.Instrumentation
             Contract.Requires((getMethodId.HasValue && getMethodId > 0) || (setMethodId.HasValue && setMethodId > 0));
             Contract.Ensures(Contract.Result<IPropertyRecord>() != null);
 
-            var result = _properties.AtomicAdd(
+            return _properties.AtomicAdd(
                 signature, 
                 () => new PropertyRecord(UniqueIdGenerator.NextId(typeof(PropertyRecord)), Id, signature, getMethodId, setMethodId, otherMethodIds, customAttributes),
                 record => record);
-
-            return result;
         }
         public void LinkEvents(IEnumerable<IEventRecord> events)
         {

@@ -32,9 +32,7 @@ namespace NetPerf.Common.Instrumentation
                 //---------------------------------------------------------------------
                 // Invariants: 
                 //---------------------------------------------------------------------
-                var rt = _assemblies.Values.ToList().AsReadOnly();
-
-                return rt;
+                return _assemblies.Values.ToList().AsReadOnly();
             }
         }
 
@@ -44,9 +42,7 @@ namespace NetPerf.Common.Instrumentation
             {
                 Contract.Ensures(Contract.Result<String>() != null);
 
-                var rt = _instanceHash;
-
-                return rt;
+                return _instanceHash;
             }
             set
             {
@@ -108,9 +104,7 @@ namespace NetPerf.Common.Instrumentation
             //---------------------------------------------------------------------
             // Invariants: 
             //---------------------------------------------------------------------
-            var rt = InstrumentationDataSerializer.Write(idMappingFile, this);
-
-            return rt;
+            return InstrumentationDataSerializer.Write(idMappingFile, this);
         }
 
         #endregion
