@@ -184,8 +184,7 @@ namespace NetPerf.Common.Configuration
 
             _hasChangedSinceLastValidation = false;
 
-            Dictionary<string, string> errors = _validationErrors;
-            return errors;
+            return _validationErrors;
         }
 
         public IValidator<IInstrumentationSettings> Validator
@@ -220,15 +219,13 @@ namespace NetPerf.Common.Configuration
                     .When(x => x.ExtractReport != null)
                     .WithMessage("A extract report file path is required."));
 
-                IValidator<IInstrumentationSettings> r = validator;
-                return r;
+                return validator;
             }
         }
 
         public ValidationResult Validate(params Expression<System.Func<IInstrumentationSettings, object>>[] properties)
         {
-            ValidationResult vr = properties != null && properties.Length > 0 ? Validator.Validate(this, properties) : Validator.Validate(this);
-            return vr;
+            return properties != null && properties.Length > 0 ? Validator.Validate(this, properties) : Validator.Validate(this);
         }
     }
 }
