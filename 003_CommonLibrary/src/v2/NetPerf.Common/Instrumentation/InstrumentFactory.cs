@@ -19,9 +19,7 @@ namespace NetPerf.Common.Instrumentation
                 Contract.Ensures(Contract.Result<ReadOnlyCollection<IAssemblyRecord>>() != null);
                 Contract.Ensures(Contract.Result<ReadOnlyCollection<IAssemblyRecord>>().Count >= 0);
 
-                var value = _assemblies.Values.ToList().AsReadOnly();
-
-                return value;
+                return _assemblies.Values.ToList().AsReadOnly();
             }
         }
 
@@ -31,9 +29,7 @@ namespace NetPerf.Common.Instrumentation
             {
                 Contract.Ensures(Contract.Result<string>() != null);
 
-                var value = _instanceHash;
-
-                return value;
+                return _instanceHash;
             }
             set
             {
@@ -54,9 +50,7 @@ namespace NetPerf.Common.Instrumentation
             {
                 Contract.Ensures(Contract.Result<IMessagingController>() != null);
 
-                var value = _messageController;
-
-                return value;
+                return _messageController;
             }
             private set
             {
@@ -108,15 +102,13 @@ namespace NetPerf.Common.Instrumentation
             Contract.Requires(preInstrumentedHashAlgorithm != null);
             Contract.Ensures(Contract.Result<int>() != 0);
 
-            var value = _assemblies.AtomicAdd(assemblyIdentity,
-                                              () =>
-                                              new AssemblyRecord(UniqueIdGenerator.NextId(typeof(AssemblyRecord)),
-                                                                 assemblyIdentity,
-                                                                 preInstrumentedHash,
-                                                                 preInstrumentedHashAlgorithm),
-                                              record => record.Id);
-
-            return value;
+            return _assemblies.AtomicAdd(assemblyIdentity,
+                                         () =>
+                                         new AssemblyRecord(UniqueIdGenerator.NextId(typeof(AssemblyRecord)),
+                                                            assemblyIdentity,
+                                                            preInstrumentedHash,
+                                                            preInstrumentedHashAlgorithm),
+                                         record => record.Id);
         }
 
         public int RegisterModule(int assemblyId, string moduleName)
@@ -130,9 +122,7 @@ namespace NetPerf.Common.Instrumentation
                                   where pair.Value.Id == assemblyId
                                   select pair.Value).Single();
 
-            var value = assemblyRecord.AddModule(moduleName).Id;
-
-            return value;
+            return assemblyRecord.AddModule(moduleName).Id;
         }
 
         public int RegisterType(int moduleId, string signature, string[] customAttributes = null, string[] genericArguments = null)
@@ -146,9 +136,7 @@ namespace NetPerf.Common.Instrumentation
                             where module.Id == moduleId
                             select module).Single();
 
-            var value = moduleRecord.AddType(signature, customAttributes, genericArguments).Id;
-
-            return value;
+            return moduleRecord.AddType(signature, customAttributes, genericArguments).Id;
         }
 
         public int RegisterEvent(
@@ -173,9 +161,7 @@ namespace NetPerf.Common.Instrumentation
                                     where t.Id == typeId
                                     select t).Single();
 
-            var value = tRecord.AddEvent(signature, addMethodId, removeMethodId, fireMethodId, otherMethodIds, customAttributes).Id;
-
-            return value;
+            return tRecord.AddEvent(signature, addMethodId, removeMethodId, fireMethodId, otherMethodIds, customAttributes).Id;
         }
 
         public int RegisterMethod(
@@ -201,9 +187,7 @@ namespace NetPerf.Common.Instrumentation
             var methodHash = (rawMethodBytes == null || rawMethodBytes.Length < 1) ?
                 string.Empty : hashAlgo.ComputeHash(rawMethodBytes);
                 
-            var value = tRecord.AddMethod(signature, methodHash, hashAlgo, customAttributes, sourceFileIds, genericArguments).Id;
-
-            return value;
+            return tRecord.AddMethod(signature, methodHash, hashAlgo, customAttributes, sourceFileIds, genericArguments).Id;
         }
 
 
@@ -225,9 +209,7 @@ namespace NetPerf.Common.Instrumentation
                                 where m.Id == methodId
                                 select m).Single();
 
-            var value = mRecord.AddPoint(sourceFileId, startLine, startColumn, endLine, endColumn).Id;
-
-            return value;
+            return mRecord.AddPoint(sourceFileId, startLine, startColumn, endLine, endColumn).Id;
         }
 
         public int RegisterProperty(int typeId, string signature, int? getMethodId, int? setMethodId, int[] otherMethodIds = null, string[] customAttributes = null)
@@ -244,9 +226,7 @@ namespace NetPerf.Common.Instrumentation
                                     where t.Id == typeId
                                     select t).Single();
 
-            var value = tRecord.AddProperty(signature, getMethodId, setMethodId, otherMethodIds, customAttributes).Id;
-
-            return value;
+            return tRecord.AddProperty(signature, getMethodId, setMethodId, otherMethodIds, customAttributes).Id;
         }
 
         public int RegisterSourceFile(int moduleId, string uri, byte[] hash, string hashAlgorithm, string sourceLanguage)
@@ -260,9 +240,7 @@ namespace NetPerf.Common.Instrumentation
                                 where module.Id == moduleId
                                 select module).Single();
 
-            var value = moduleRecord.AddSourceFile(uri, Utility.ToHexString(hash), hashAlgorithm, sourceLanguage).Id;
-
-            return value;
+            return moduleRecord.AddSourceFile(uri, Utility.ToHexString(hash), hashAlgorithm, sourceLanguage).Id;
         }
         #endregion
 
@@ -273,9 +251,7 @@ namespace NetPerf.Common.Instrumentation
             Contract.Requires(toFile != null, "idMappingFile");
             Contract.Ensures(Contract.Result<ErrorTuple>() != null);
 
-            var errorTuple = InstrumentationDataSerializer.Write(toFile, this);
-
-            return errorTuple;
+            return InstrumentationDataSerializer.Write(toFile, this);
         }
 
         public string GetMetadataForAssembly(int assemblyId, out ErrorTuple error)
@@ -288,9 +264,7 @@ namespace NetPerf.Common.Instrumentation
 
             string xmlDataAsString = null;
 
-            var errorTuple = InstrumentationDataSerializer.WriteAsString(out xmlDataAsString, factoryCopy);
-
-            error = errorTuple;
+            error = InstrumentationDataSerializer.WriteAsString(out xmlDataAsString, factoryCopy);
 
             return xmlDataAsString;
         }
