@@ -15,9 +15,9 @@ namespace NetPerf.Core
 
       private List<TimingMethod> _methodEvents = new List<TimingMethod>();
       private List<TimingPoint> _pointEvents = new List<TimingPoint>();
-      private Dictionary<string, TimingGenericParameters> _genericParamters =
+      private Dictionary<string, TimingGenericParameters> _genericParameters =
          new Dictionary<string, TimingGenericParameters>();
-      private int _genericParamterId;
+      private int _genericParameterId;
       #endregion Private Data
 
       #region Public Properties
@@ -139,21 +139,21 @@ namespace NetPerf.Core
          string str = string.Join(",", types);
          TimingGenericParameters item = null;
 
-         lock (((ICollection)_genericParamters).SyncRoot)
+         lock (((ICollection)_genericParameters).SyncRoot)
          {
-            _genericParamters.TryGetValue(str, out item);
+            _genericParameters.TryGetValue(str, out item);
          }
          if (item != null)
          {
             return item;
          }
 
-         lock (((ICollection)_genericParamters).SyncRoot)
+         lock (((ICollection)_genericParameters).SyncRoot)
          {
-            if (!_genericParamters.TryGetValue(str, out item))
+            if (!_genericParameters.TryGetValue(str, out item))
             {
-               item = new TimingGenericParameters { GenericParameterId = (_genericParamterId = _genericParamterId + 1), Types = str };
-               _genericParamters[str] = item;
+               item = new TimingGenericParameters { GenericParameterId = ++_genericParameterId, Types = str };
+               _genericParameters[str] = item;
             }
          }
          return item;
