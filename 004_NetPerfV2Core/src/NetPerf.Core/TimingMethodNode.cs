@@ -30,7 +30,7 @@ namespace NetPerf.Core
             {
                 if (this._childTime == 0L && this.Children.Count > 0)
                 {
-                    this._childTime = this.Children.Sum<TimingMethodNode>((TimingMethodNode item) => item.TotalTime);
+                    this._childTime = this.Children.Sum(item => item.TotalTime);
                 }
                 return this._childTime;
             }
