@@ -42,29 +42,29 @@ namespace NetPerf.Core
 
         protected void EnterMethod(TimingMethod method)
         {
-            TimingMethodNode tmp = new TimingMethodNode(method);
+            TimingMethodNode node = new TimingMethodNode(method);
             if (LevelMethod.Count > 0)
             {
-                TimingMethodNode t = LevelMethod.Peek();
-                t.AddMethod(tmp);
+                TimingMethodNode parent = LevelMethod.Peek();
+                parent.AddMethod(node);
             }
             else
             {
                 
-                RootMethods.Add(tmp);
+                RootMethods.Add(node);
             }
-            LevelMethod.Push(tmp);
+            LevelMethod.Push(node);
             LastMethod = method;
         }
 
         protected void ExitMethod(TimingMethod method)
         {
-            TimingMethodNode t = LevelMethod.FirstOrDefault(item => item.ModuleId == method.ModuleId && item.MethodId == method.MethodId);
-            if (t != null)
+            TimingMethodNode node = LevelMethod.FirstOrDefault(item => item.ModuleId == method.ModuleId && item.MethodId == method.MethodId);
+            if (node != null)
             {
-                while (LevelMethod.Peek() != t) { LevelMethod.Pop(); }
-                TimingMethodNode n = LevelMethod.Pop();
-                n.Exit(method);
+                while (LevelMethod.Peek() != node) { LevelMethod.Pop(); }
+                TimingMethodNode exited = LevelMethod.Pop();
+                exited.Exit(method);
             }
             else
             {
