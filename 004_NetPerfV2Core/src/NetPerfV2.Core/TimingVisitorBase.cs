@@ -104,23 +104,23 @@ namespace NetPerf.Core
 
 
 
-        private void GetTimingForMethod(List<TimingData> retVal,TimingMethodNode method)
+        private void GetTimingForMethod(List<TimingData> timingElements,TimingMethodNode method)
         {
             
-            TimingData data = retVal.FirstOrDefault(
+            TimingData data = timingElements.FirstOrDefault(
             item => item.ProcessId == method.ProcessId && item.MethodId == method.MethodId && item.ModuleId == method.ModuleId);
             if (method.ExitMethod == null)
             {
-                InstrumentationMethodDataMapping dt=Map.InstrumentDataForMethod(method.ModuleId,method.MethodId);
-                if(dt!=null)
+                InstrumentationMethodDataMapping mapping=Map.InstrumentDataForMethod(method.ModuleId,method.MethodId);
+                if(mapping!=null)
                 {
                     StringBuilder sb=new StringBuilder();
                     sb.Append("Method Does not have an exit:");
-                    sb.Append(" Module Name:").Append(dt.Module.name);
-                    sb.Append(" Type Signature:").Append(dt.Type.signature);
-                    sb.Append(" Method Signature:").Append(dt.Method.signature);
-                    string[] it = dt.Method.signature.Split(new string[] { "::" }, StringSplitOptions.RemoveEmptyEntries);
-                    if (it.Length == 2) { sb.Append(" Method Name").Append(it[1]); }
+                    sb.Append(" Module Name:").Append(mapping.Module.name);
+                    sb.Append(" Type Signature:").Append(mapping.Type.signature);
+                    sb.Append(" Method Signature:").Append(mapping.Method.signature);
+                    string[] signatureParts = mapping.Method.signature.Split(new string[] { "::" }, StringSplitOptions.RemoveEmptyEntries);
+                    if (signatureParts.Length == 2) { sb.Append(" Method Name").Append(signatureParts[1]); }
                 }
             }
 
@@ -132,7 +132,7 @@ namespace NetPerf.Core
                     ModuleId = method.ModuleId,
                     ProcessId = method.ProcessId
                 };
-                retVal.Add(data);
+                timingElements.Add(data);
             }
 
 
@@ -140,7 +140,7 @@ namespace NetPerf.Core
             data.MethodTime += method.MethodTime;
             foreach (var item in method.Children)
             {
-                GetTimingForMethod(retVal, item);
+                GetTimingForMethod(timingElements, item);
             }
 
         }
