@@ -147,8 +147,6 @@ namespace NetPerf.Core
 
         private void Visit()
         {
-            Stopwatch sw = new Stopwatch();
-            sw.Start();
             var processes = Data.GroupBy(item => item.ProcessId);
             IEnumerable<IGrouping<int, TimingMethod>> threads;
             foreach (var item in processes)
@@ -171,8 +169,6 @@ namespace NetPerf.Core
                     }
                 }
             }
-            
-            sw.Stop();
 
         }
 
