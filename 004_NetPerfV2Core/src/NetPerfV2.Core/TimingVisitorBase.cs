@@ -152,19 +152,19 @@ namespace NetPerf.Core
             foreach (var item in processes)
             {
                 threads = item.GroupBy(a => a.ThreadId);
-                foreach (var a in threads)
+                foreach (var thread in threads)
                 {
                     LevelMethod.Clear();
-                    var  methods=a.OrderBy(b=>b.TimeStamp);
-                    foreach (var c in methods)
+                    var  methods=thread.OrderBy(b=>b.TimeStamp);
+                    foreach (var method in methods)
                     {
-                        if(c.Enter)
+                        if(method.Enter)
                         {
-                            this.EnterMethod(c);
+                            this.EnterMethod(method);
                         }
                         else
                         {
-                            this.ExitMethod(c);
+                            this.ExitMethod(method);
                         }
                     }
                 }
