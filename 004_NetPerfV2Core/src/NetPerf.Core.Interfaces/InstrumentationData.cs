@@ -117,7 +117,7 @@ namespace NetPerf.Core.Interfaces
         public static InstrumentationData Deserialize(string data)
         {
             XmlSerializer serializer = null;
-            InstrumentationData coverage = null;
+            InstrumentationData instrumentationData = null;
 
             int typeId = 1;
 
@@ -125,16 +125,16 @@ namespace NetPerf.Core.Interfaces
 
             using (StringReader stringReader = new StringReader(data))
             {
-                coverage = serializer.Deserialize(stringReader) as InstrumentationData;
+                instrumentationData = serializer.Deserialize(stringReader) as InstrumentationData;
 
                 // Make sure none of the results are null so we can just use foreach downstream
-                if (coverage.assemblies == null)
+                if (instrumentationData.assemblies == null)
                 {
-                    coverage.assemblies = new InstrumentationAssemblyData[] { };
+                    instrumentationData.assemblies = new InstrumentationAssemblyData[] { };
                 }
                 else
                 {
-                    foreach (var assembly in coverage.assemblies)
+                    foreach (var assembly in instrumentationData.assemblies)
                     {
                         // We need unique ids for assemblies
                         assembly.id = assemblyId++;
@@ -180,7 +180,7 @@ namespace NetPerf.Core.Interfaces
                 }
             }
 
-            return coverage;
+            return instrumentationData;
         }
 
         public void Visit()
