@@ -9,8 +9,8 @@ namespace NetPerf.Server
     {
         public static void Start(IMessageProcessor proc)
         {
-            _processor = new MessageReciever(proc);
-            _host = new ServiceHost(_processor);
+            _receiver = new MessageReciever(proc);
+            _host = new ServiceHost(_receiver);
             _host.AddServiceEndpoint(typeof(IMessagingContract), new NetNamedPipeBinding(), @"net.pipe://localhost/netperf_localpipe_to_perfserver");
             _host.Open();
         }
@@ -22,10 +22,10 @@ namespace NetPerf.Server
         {
             _host.Close();
             _host = null;
-            _processor = null;
+            _receiver = null;
         }
 
         private static ServiceHost _host;
-        private static IMessagingContract _processor;
+        private static IMessagingContract _receiver;
     }
 }
