@@ -67,9 +67,9 @@ namespace NetPerf.Server
         {
             lock (_messages)
             {
-                Action func;
-                _messages.TryDequeue(out func);
-                func();
+                Action message;
+                _messages.TryDequeue(out message);
+                message();
             }
         }
     }
