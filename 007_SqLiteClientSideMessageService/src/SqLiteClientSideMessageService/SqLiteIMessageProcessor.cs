@@ -17,7 +17,7 @@ namespace NetPerf.Client
         SQLiteConnection _db;
         private Thread _timingSaver;
         bool _threadComplete;
-        int _genericParamterId;
+        int _genericParameterId;
         private object _fileSync = new object();
         private object _dbSync = new object();
 
@@ -27,7 +27,7 @@ namespace NetPerf.Client
         }
         List<object> _items = new List<object>();
         int RecordsToSavePerTransaction = 50000;
-        Dictionary<string, TimingGenericParameters> _genericParamters = new Dictionary<string, TimingGenericParameters>();
+        Dictionary<string, TimingGenericParameters> _genericParameters = new Dictionary<string, TimingGenericParameters>();
 
         public SqLiteIMessageProcessor()
         {
@@ -234,9 +234,9 @@ namespace NetPerf.Client
             var key = string.Join(",", types);
             TimingGenericParameters genericParameters = null;
            
-            lock (((System.Collections.ICollection)_genericParamters).SyncRoot)
+            lock (((System.Collections.ICollection)_genericParameters).SyncRoot)
             {
-                _genericParamters.TryGetValue(key, out genericParameters);                
+                _genericParameters.TryGetValue(key, out genericParameters);                
             }
 
             //avoid the lock, but do another check after you have the lock before inserting...
@@ -245,21 +245,21 @@ namespace NetPerf.Client
                 return genericParameters;
             }
 
-            lock (((System.Collections.ICollection)_genericParamters).SyncRoot)
+            lock (((System.Collections.ICollection)_genericParameters).SyncRoot)
             {
                 //after you get a lock, have to check the key again because someone else could have inserted it.
-                if (!_genericParamters.TryGetValue(key, out genericParameters))
+                if (!_genericParameters.TryGetValue(key, out genericParameters))
                 {
                     genericParameters = new TimingGenericParameters
                     {
-                        GenericParameterId = ++_genericParamterId,
+                        GenericParameterId = ++_genericParameterId,
                         Types = key
                     };                    
                     lock(_dbSync)
                     {
                         _db.Insert(genericParameters);    
                     }
-                    _genericParamters[key] = genericParameters;
+                    _genericParameters[key] = genericParameters;
                 }
             }            
             return genericParameters;
