@@ -340,7 +340,7 @@ namespace NetPerf.Client
             }
         }
 
-        bool insertingLastRecords;
+        bool _insertingLastRecords;
         void InsertTimingInformation(bool stop)
         {
             Log("Start InsertTimingInformation:" + stop);
@@ -350,11 +350,11 @@ namespace NetPerf.Client
 
                 if (stop)
                 {
-                    insertingLastRecords = true;
+                    _insertingLastRecords = true;
                     Log("insertingLastRecords");
                 }
 
-                if (!stop && insertingLastRecords)
+                if (!stop && _insertingLastRecords)
                 {
                     Log("!stop && insertingLastRecords. exiting save thread.");
                     return;                    
