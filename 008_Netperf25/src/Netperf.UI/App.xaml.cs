@@ -119,7 +119,7 @@ namespace Netperf_UI
                     }
 
                     var viewType = Caliburn.Micro.AssemblySource.Instance
-                        .SelectMany(assmebly => assmebly.GetExportedTypes(), (assmebly, type) => new { assmebly, type })
+                        .SelectMany(assembly => assembly.GetExportedTypes(), (assembly, type) => new { assembly, type })
                         .Where(a => a.type.FullName == viewTypeName)
                         .Select(a => a.type)
                         .FirstOrDefault();
