@@ -86,10 +86,10 @@ namespace Netperf_UI
 
         protected override void DisplayRootView()
         {
-            var _events = Caliburn.Micro.IoC.Get<Caliburn.Micro.IEventAggregator>();
+            var events = Caliburn.Micro.IoC.Get<Caliburn.Micro.IEventAggregator>();
 
-            _rootController = new AppController(Caliburn.Micro.IoC.Get<IWindowManagerEx>(), _events);
-            _events.Subscribe(_rootController);
+            _rootController = new AppController(Caliburn.Micro.IoC.Get<IWindowManagerEx>(), events);
+            events.Subscribe(_rootController);
 
             _rootController.StartApplication();
         }
