@@ -16,7 +16,7 @@ namespace Netperf_UI
         public static readonly Webpage OpenCEIP = new Webpage("http://www.vendor.example");
         public static readonly Webpage EvaluateLowCostEdition = new Webpage("http://www.vendor.example");
 
-        public static readonly Webpage CommunityLicenseLimitiations = new Webpage("http://www.vendor.example");
+        public static readonly Webpage CommunityLicenseLimitations = new Webpage("http://www.vendor.example");
 
         public static readonly Webpage AcquireNewLicense = new Webpage("http://www.vendor.example");
 
