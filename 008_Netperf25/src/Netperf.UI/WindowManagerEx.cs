@@ -67,9 +67,9 @@ namespace Netperf_UI
 
         public void PickAFile(string originalPath, string filterFormat, Action<string> resultAssigner, string title = "Choose file(s) to open")
         {
-            var strings = OpenFiles(title, false, originalPath, filterFormat);
-            if (strings.Length > 0)
-                resultAssigner(strings[0].FullPath);
+            var files = OpenFiles(title, false, originalPath, filterFormat);
+            if (files.Length > 0)
+                resultAssigner(files[0].FullPath);
         }
 
         public FilePath[] OpenFiles(string title = "Choose file(s) to open", bool canChooseMultiple = false, string originalPath = null, string filterFormat = "All Files (*.*)|*.*")
