@@ -54,8 +54,7 @@ namespace Netperf_UI
             var viewAwareVM = viewModel as Caliburn.Micro.IViewAware;
             if (viewAwareVM != null)
             {
-                var viewObj = viewAwareVM.GetView(context);
-                var view = viewObj as Window;
+                var view = viewAwareVM.GetView(context) as Window;
                 if (view != null)
                 {
                     MessageBox.Show(view, message);
