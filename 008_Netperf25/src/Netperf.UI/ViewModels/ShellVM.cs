@@ -189,7 +189,7 @@ namespace Netperf_UI.ViewModels
 			string niceText;
 			if (fromPath.FullPath.Length < 40)
 			{
-				niceText = (string)fromPath;
+				niceText = fromPath;
 			}
 			else
 			{
@@ -203,11 +203,11 @@ namespace Netperf_UI.ViewModels
 						return soFar;
 					});
 				reversedParts.Add("...");
-				reversedParts.Add(PathStub.GetPathRoot((string)fromPath));
+				reversedParts.Add(PathStub.GetPathRoot(fromPath));
 				reversedParts.Reverse();
 				niceText = PathStub.Combine(reversedParts.ToArray());
 			}
-			return new MenuItemVM(niceText, (string)fromPath, fromPath, ExecuteOpenRecentConfig, null);
+			return new MenuItemVM(niceText, fromPath, fromPath, ExecuteOpenRecentConfig, null);
 		}
 
 		private void UpdateDisplayName(object sender, PropertyChangedEventArgs e)
@@ -343,7 +343,7 @@ namespace Netperf_UI.ViewModels
 				new BackgroundResult(aec =>
 				{
 					FilePath netperfConsoleApp = Utility.NetperfConsole;
-					if (netperfConsoleApp == null || !FileStub.Exists((string)netperfConsoleApp))
+					if (netperfConsoleApp == null || !FileStub.Exists(netperfConsoleApp))
 					{
 						return;
 					}
@@ -355,7 +355,7 @@ namespace Netperf_UI.ViewModels
 					configPath = configPath.ChangeExtension(".npconfig").ChangeFileNameWithoutExtension(PathStub.GetRandomFileName());
 					SaveActiveConfig(configPath, false);
 					string arguments = string.Empty;
-					arguments += @"useconfig """ + (string)configPath + "\"";
+					arguments += @"useconfig """ + configPath + "\"";
 					if (!_currentSettings.WorkingFolder.IsNullOrWhitespace())
 					{
 						string folderWithTrailingBackslashTrimmed = _currentSettings.WorkingFolder;
@@ -372,7 +372,7 @@ namespace Netperf_UI.ViewModels
 					{
 						process.WaitForExit();
 					}
-					ExceptionHelper.WrapFileOperation(() => FileStub.Delete((string)configPath));
+					ExceptionHelper.WrapFileOperation(() => FileStub.Delete(configPath));
 				}),
 				new DelegateResult(aec => _winManager.CloseNotification())
 			};
