@@ -231,7 +231,7 @@ namespace Netperf_UI.ViewModels
             {
                 var file = FilePath.TryParse(IncludedAssemblies[i]);
                 
-                if (FilePath.TryParse(IncludedAssemblies[i]))
+                if (file)
                     _settings.AssembliesToInstrument.Add(file.Data);
                 else
                     errors.Add("IncludedAssemblies[" + i + "]", "Must be a legal filesystem path.");
