@@ -299,7 +299,7 @@ namespace Netperf_UI.ViewModels
             {
                 var file = FilePath.TryParse(WorkingFolder);
                 if (file)
-                    _settings.WorkingFolder = (string)file.Data;
+                    _settings.WorkingFolder = file.Data;
                 else
                     errors.Add("WorkingFolder", "Must be a legal filesystem path.");
             }
@@ -345,13 +345,13 @@ namespace Netperf_UI.ViewModels
 
         public void PickSummaryReportPath()
         {
-            _winManager.SaveFile((FilePath newPath) => SummaryReportPath = (string)newPath,
+            _winManager.SaveFile((FilePath newPath) => SummaryReportPath = newPath,
                 "Html file (*.html)|*.html", SummaryReportPath, "Save a File");
         }
 
         public void PickExtractReportPath()
         {
-            _winManager.SaveFile((FilePath newPath) => ExtractReportPath = (string)newPath,
+            _winManager.SaveFile((FilePath newPath) => ExtractReportPath = newPath,
                 "Xml File (*.xml)|*.xml", ExtractReportPath, "Save a File");
         }
         #endregion
