@@ -126,17 +126,17 @@ namespace NetPerf
                 {
                     if (IsInstructionBetween(instr, handler.TryStart, handler.TryEnd))
                     {
-                        errorMessages.Add(string.Format("{0} instr [{1:X4}] should not be within protected block [{2:X4, 3:X4}]", opCode.Name, instr.Offset, handler.TryStart.Offset, handler.TryEnd.Offset));
+                        errorMessages.Add(string.Format("{0} instr [{1:X4}] should not be within protected block [{2:X4}, {3:X4}]", opCode.Name, instr.Offset, handler.TryStart.Offset, handler.TryEnd.Offset));
                     }
                     
-                    if (handler.HandlerType == ExceptionHandlerType.Filter && IsInstructionBetween(instr, handler.FilterStart, handler.FilterEnd.Next))
+                    if (handler.HandlerType == ExceptionHandlerType.Filter && IsInstructionBetween(instr, handler.FilterStart, handler.FilterEnd))
                     {
-                        errorMessages.Add(string.Format("{0} instr [{1:X4}] should not be within filter [{2:X4, 3:X4}]", opCode.Name, instr.Offset, handler.FilterStart.Offset, handler.FilterEnd.Offset));
+                        errorMessages.Add(string.Format("{0} instr [{1:X4}] should not be within filter [{2:X4}, {3:X4}]", opCode.Name, instr.Offset, handler.FilterStart.Offset, handler.FilterEnd.Offset));
                     }
                     
                     if (IsInstructionBetween(instr, handler.HandlerStart, handler.HandlerEnd))
                     {
-                        errorMessages.Add(string.Format("{0} instr [{1:X4}] should not be within handler [{2:X4, 3:X4}]", opCode.Name, instr.Offset, handler.HandlerStart.Offset, handler.HandlerEnd.Offset));
+                        errorMessages.Add(string.Format("{0} instr [{1:X4}] should not be within handler [{2:X4}, {3:X4}]", opCode.Name, instr.Offset, handler.HandlerStart.Offset, handler.HandlerEnd.Offset));
                     }
                 }
             }
