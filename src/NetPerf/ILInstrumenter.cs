@@ -278,6 +278,9 @@ namespace NetPerf
                 foreach (var property in FilterProperties(type.Properties))
                     InstrumentProperty(property, typeId, moduleId, assemblyId, factory, imports);
 
+                foreach (var evnt in FilterEvents(type.Events))
+                    InstrumentEvent(evnt, typeId, moduleId, assemblyId, factory, imports);
+
                 foreach (var nested in FilterTypes(type.NestedTypes))
                     InstrumentType(nested, moduleId, assemblyId, factory, imports);
             }
@@ -296,7 +299,7 @@ namespace NetPerf
 
         #region Per-Event instrumentation
 
-        private static IEnumerable<EventDefinition> FilterEvents(Collection<EventDefinition> collection) {  return collection; }
+        private static IEnumerable<EventDefinition> FilterEvents(Collection<EventDefinition> collection) {  return collection.Where(item => item.AddMethod != null && item.AddMethod.HasBody); }
 
         private static void InstrumentEvent(EventDefinition evnt, int typeId, int moduleId, int assemblyId, IInstrumentFactory factory, MessagingImports imports)
         {
