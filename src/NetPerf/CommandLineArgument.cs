@@ -39,7 +39,7 @@ namespace NetPerf
             }
 
             IsKey = argument.StartsWith(keyPrefix, false, CultureInfo.CurrentCulture);
-            Value = IsKey ? argument.Substring(1) : argument;
+            Value = IsKey ? argument.Substring(keyPrefix.Length) : argument;
         }
 
         // These are some aids to make converting CommandLineArgument instances
