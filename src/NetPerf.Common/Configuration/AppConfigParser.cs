@@ -103,7 +103,7 @@ namespace NetPerf.Common.Configuration
                                           appConfig.ProblemReportingOptions.UserEmail = options.UserEmail;
                                           break;
                                       default:
-                                          throw ExceptionHelper.NewUnrecognizedXmlElement(elementName, reader.LocalName);
+                                          throw ExceptionHelper.NewUnrecognizedXmlElement(RootElementName, elementName);
                                   }
                               });
             return ret;
@@ -145,7 +145,7 @@ namespace NetPerf.Common.Configuration
                                                          options.UserEmail = reader.ReadElementContentAsString();
                                                          break;
                                                      default:
-                                                         throw ExceptionHelper.NewUnrecognizedXmlElement(elementName, reader.LocalName);
+                                                         throw ExceptionHelper.NewUnrecognizedXmlElement("problemOptions", elementName);
                                                  }
                                              });
             return ret;

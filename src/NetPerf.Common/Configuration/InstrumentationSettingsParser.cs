@@ -77,7 +77,7 @@ namespace NetPerf.Common.Configuration {
           break;
 
         default:
-          throw ExceptionHelper.NewUnrecognizedXmlElement(elementName, reader.LocalName);
+          throw ExceptionHelper.NewUnrecognizedXmlElement(RootElementName, elementName);
         }
       });
     }

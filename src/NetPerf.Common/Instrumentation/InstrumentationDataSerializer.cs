@@ -186,7 +186,7 @@ namespace NetPerf.Common.Instrumentation {
 							assemblyRec.LinkModules(moduleRecords);
 							break;
 						default:
-							throw ExceptionHelper.NewUnrecognizedXmlElement(elementName, reader.LocalName);
+							throw ExceptionHelper.NewUnrecognizedXmlElement("assembly", elementName);
 					}
 				});
 
@@ -220,7 +220,7 @@ namespace NetPerf.Common.Instrumentation {
 							moduleRec.LinkTypes(typeRecords);
 							break;
 						default:
-							throw ExceptionHelper.NewUnrecognizedXmlElement(elementName, reader.LocalName);
+							throw ExceptionHelper.NewUnrecognizedXmlElement("module", elementName);
 					}
 				});
 
@@ -284,7 +284,7 @@ namespace NetPerf.Common.Instrumentation {
 							typeRec.AddGenericArguments(ReadGenericArgumentList(rdr));
 							break;
 						default:
-							throw ExceptionHelper.NewUnrecognizedXmlElement(elementName, reader.LocalName);
+							throw ExceptionHelper.NewUnrecognizedXmlElement("type", elementName);
 					}
 				}
 			);
