@@ -78,7 +78,7 @@ namespace NetPerf.Common.Configuration
             Contract.Requires(reader != null);
             Contract.Ensures(Contract.Result<IAppConfig>() != null);
 
-            var ret = reader.ReadElement(RootElementName, bag => new AppConfig(),
+            var ret = reader.ReadElement(RootElementName, bag => (AppConfig)DefaultConfig,
                           (rdr, elementName, appConfig) =>
                               {
                                   switch (elementName)
