@@ -86,8 +86,11 @@ namespace NetPerf.Common.Instrumentation
             {
                 Contract.Requires(stream != null && stream.Length > 0);
 
-                System.Security.Cryptography.SHA512 algorithm = System.Security.Cryptography.SHA512.Create();
-                byte[] bytes = algorithm.ComputeHash(stream);
+                byte[] bytes;
+                using (System.Security.Cryptography.SHA512 algorithm = System.Security.Cryptography.SHA512.Create())
+                {
+                    bytes = algorithm.ComputeHash(stream);
+                }
                 string hash = HashAlgorithm.ToHexString(bytes);
 
                 Contract.Ensures(hash.Length == 128);
@@ -98,8 +101,11 @@ namespace NetPerf.Common.Instrumentation
             {
                 Contract.Requires(bytes != null && bytes.Length > 0);
 
-                System.Security.Cryptography.SHA512 algorithm = System.Security.Cryptography.SHA512.Create();
-                byte[] hashBytes = algorithm.ComputeHash(bytes);
+                byte[] hashBytes;
+                using (System.Security.Cryptography.SHA512 algorithm = System.Security.Cryptography.SHA512.Create())
+                {
+                    hashBytes = algorithm.ComputeHash(bytes);
+                }
                 string hash = HashAlgorithm.ToHexString(hashBytes);
 
                 Contract.Ensures(hash.Length == 128);
