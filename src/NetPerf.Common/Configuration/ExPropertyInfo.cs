@@ -46,8 +46,8 @@ namespace NetPerf.Common.Configuration
         {
             Contract.Requires(info != null);
 
-            Contract.ForAll(info.GetCustomAttributes(false),
-                            attr => !(attr is XmlIgnoreAttribute));
+            Contract.Requires(Contract.ForAll(info.GetCustomAttributes(false),
+                                              attr => !(attr is XmlIgnoreAttribute)));
 
             this._info = info;
 
