@@ -525,6 +525,7 @@ namespace NetPerf.Common.Configuration
             if (itemType == typeof(string)) return null;
             if (itemType == typeof(char)) return default(char);
             if (itemType == typeof(bool)) return default(bool);
+            if (itemType.IsValueType) return Activator.CreateInstance(itemType);
 
             throw new NotSupportedException("Unable to create a default object of type '"
                 + itemType.ToString() + "'. Probably missing a default constructor.");
