@@ -9,7 +9,7 @@ namespace Netperf_UI.ViewModels
     {
         public bool CanAcceptChanges
         {
-            get { return true; }
+            get { return ((ProblemReportingOptionsVM)Items.Single(i => i is ProblemReportingOptionsVM)).Validate().IsValid; }
         }
 
         private readonly IAppConfig _config;
@@ -27,6 +27,9 @@ namespace Netperf_UI.ViewModels
         
         public void AcceptChanges()
         {
+            if (!CanAcceptChanges)
+                return;
+
             var ceipVM = (CEIPVM)Items.Single(i => i is CEIPVM);
             _config.ParticipateInCEIP = ceipVM.ParticipateInCEIP;
 
