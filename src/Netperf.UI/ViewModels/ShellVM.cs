@@ -316,15 +316,14 @@ namespace Netperf_UI.ViewModels
 				return;
 			}
 			FilePath previousPath = _currentSettings.ConfigFilePath;
-			_currentSettings.ConfigFilePath = toFile;
+			if (updateMRUList)
+			{
+				_currentSettings.ConfigFilePath = toFile;
+			}
 			InstrumentationSettingsParser.Write(toFile, _currentSettings.ExtractCurrentSettings());
 			if (updateMRUList && previousPath != _currentSettings.ConfigFilePath)
 			{
 				ReplaceRecentMenuItem(null, _currentSettings.ConfigFilePath);
-			}
-			if (!updateMRUList)
-			{
-				_currentSettings.ConfigFilePath = previousPath;
 			}
 		}
 
