@@ -323,7 +323,7 @@ namespace Netperf_UI.ViewModels
 			InstrumentationSettingsParser.Write(toFile, _currentSettings.ExtractCurrentSettings());
 			if (updateMRUList && previousPath != _currentSettings.ConfigFilePath)
 			{
-				ReplaceRecentMenuItem(null, _currentSettings.ConfigFilePath);
+				ReplaceRecentMenuItem(_currentSettings.ConfigFilePath, _currentSettings.ConfigFilePath);
 			}
 		}
 
