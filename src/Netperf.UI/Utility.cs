@@ -59,11 +59,13 @@ namespace Netperf_UI
             {
                 try
                 {
-                    var c = new System.Net.WebClient();
-                    var v = c.DownloadString(vi);
-                    if(!String.IsNullOrEmpty(v))
+                    using (var c = new System.Net.WebClient())
                     {
-                        return v;
+                        var v = c.DownloadString(vi);
+                        if(!String.IsNullOrEmpty(v))
+                        {
+                            return v;
+                        }
                     }
                 }
                 catch(Exception)
