@@ -367,7 +367,7 @@ namespace NetPerf.Client
                  
                 lock (_fileSync)
                 {    
-                    if (_items.Count == 0)
+                    if (_items.Count == 0 && !stop)
                     {
                         Log("(_items.Count == 0)");
                         return;
