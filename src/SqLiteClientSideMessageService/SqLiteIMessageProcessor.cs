@@ -304,6 +304,7 @@ namespace NetPerf.Client
                         var modExists = cmd.ExecuteQuery<InstrumentationModuleData>().FirstOrDefault() != null;
                         if (modExists)
                         {
+                            db.Rollback();
                             throw new NotImplementedException("We have no way to resolve duplicate modules at this time.");
                         }
 

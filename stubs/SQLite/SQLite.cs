@@ -97,6 +97,11 @@ namespace SQLite
             Execute("commit");
         }
 
+        public void Rollback()
+        {
+            Execute("rollback");
+        }
+
         public void Close()
         {
             _connection.Dispose();
